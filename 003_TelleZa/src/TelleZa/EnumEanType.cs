@@ -1,0 +1,18 @@
+namespace TelleZa
+{
+    /// <summary>
+    /// Barcode symbologies; the numeric values follow declaration order, starting from 0.
+    /// </summary>
+    public enum EnumEanType
+    {
+        UPC_A,
+        UPC_E,
+        EAN13,
+        EAN8,
+        CODE39,
+        ITF,
+        CODABAR,
+        CODE93,
+        CODE128
+    }
+}
