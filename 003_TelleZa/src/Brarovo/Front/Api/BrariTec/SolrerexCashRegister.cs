@@ -60,7 +60,7 @@ namespace Brarovo.Front.Api.BrariTec {
         private State _state = State.Idle;
         private Dictionary<string, SolrerexFont> SolrerexFont { get; set; }
 
-        private readonly string _defaultUnitName = Extensions.UnitDict["иное"];
+        private readonly string _defaultUnitName = SyveTia.Extensions.UnitDict["иное"];
 
         /// <summary>
         /// The fallback result returned when reading register data fails. It is never replaced in
@@ -910,7 +910,7 @@ namespace Brarovo.Front.Api.BrariTec {
                     null,
                     _shiftData?.Shift,
                     _ver?.SerialNo,
-                    _fnStatus?.Last,
+                    _fnStatus?.Last.ToString(),
                     _shiftState?.Count,
                     null,
                     DateTime.Now.ToString(CultureInfo.InvariantCulture),
@@ -956,7 +956,7 @@ namespace Brarovo.Front.Api.BrariTec {
                     null,
                     _shiftData?.Shift,
                     _ver?.SerialNo,
-                    _fnStatus?.Last,
+                    _fnStatus?.Last.ToString(),
                     _shiftState?.Count,
                     null,
                     DateTime.Now.ToString(CultureInfo.InvariantCulture),
@@ -1445,7 +1445,7 @@ namespace Brarovo.Front.Api.BrariTec {
             // A product with no unit is treated as "шт". A unit missing from UnitDict falls back
             // to the "иное" entry.
             string unitName = PluginContext.Operations.TryGetProductById(saleItem.ProductId)?.MeasuringUnit?.Name ?? "шт";
-            if (Extensions.UnitDict.TryGetValue(unitName, out var retUnit)) {
+            if (SyveTia.Extensions.UnitDict.TryGetValue(unitName, out var retUnit)) {
                 defUnit = retUnit;
                 PluginContext.Log.Info($"GetEnumMarkingState :: Товар: '{saleItem.Name}' ед.из. '{unitName}'." +
                     $"В словаре  найдено. Установлено значение '{defUnit}'.");
@@ -1554,8 +1554,8 @@ namespace Brarovo.Front.Api.BrariTec {
                     termName + "'.");
             } else {
                 if (task.TaxationSystem.HasValue) {
-                    if (enTaxs.Contains(task.TaxationSystem.Value)) {
-                        useSystem = task.TaxationSystem.Value;
+                    if (enTaxs.Contains((EnumTaxationSystem)task.TaxationSystem.Value)) {
+                        useSystem = (EnumTaxationSystem)task.TaxationSystem.Value;
                     } else {
                         throw new DeviceException(
                       "В чеке задана СНО, которая не зарегистрирована на ККТ. Настройте СНО на ККТ.");

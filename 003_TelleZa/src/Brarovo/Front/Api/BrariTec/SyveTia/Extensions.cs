@@ -101,7 +101,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
         /// The items in chequeTaskSales are mutated in place (Price, Sum, marking fields) and
         /// reused in the result. Only split parts are fresh clones.
         /// </summary>
-        public static List<ChequeSale> GenerateNewChequeTaskSales(List<ChequeSale> chequeTaskSales)
+        public static List<ChequeSale> GenerateNewChequeTaskSales(this List<ChequeSale> chequeTaskSales)
         {
             var ind = 1;
 

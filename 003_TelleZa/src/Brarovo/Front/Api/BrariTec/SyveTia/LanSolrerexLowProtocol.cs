@@ -41,8 +41,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             }
 
             _address = args[0];
-            // Convert.ToInt16 throws OverflowException for ports above 32767.
-            _port = Convert.ToInt16(args[1]);
+            _port = Convert.ToInt32(args[1]);
         }
 
         public string Execute(string command)

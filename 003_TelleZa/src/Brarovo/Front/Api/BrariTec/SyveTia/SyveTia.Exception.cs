@@ -20,6 +20,15 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             ErrorCode = 9999;
         }
 
+        public SolrerexException(XElement error)
+            : base(CreateMessage(error, out var errorCode, out var fse, out var tag, out var par))
+        {
+            ErrorCode = errorCode;
+            Fse = fse;
+            Tag = tag;
+            Par = par;
+        }
+
         /// <summary>
         /// Человекочитаемый текст:
         /// 1) предпочитает расшифровку из Errors.SolrerexErrInfo.Err2Description по коду NO;
