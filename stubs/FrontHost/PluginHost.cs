@@ -87,7 +87,7 @@ namespace FrontHost
                 case "pay-out": return Register.DoPayOut(new PayOutTask { Sum = Sum(arg) }, Cashier, View);
                 case "print": return Register.PrintText(new PrintTextTask { Document = new Document(XElement.Load(arg)) }, Cashier, View);
                 case "marking":
-                    var sale = new ChequeSale { Name = "Marked item", Amount = 1, Price = 1, Sum = 1, Ffd12 = new ChequeSaleFfd12 { MarkingCode = arg } };
+                    var sale = new ChequeSale { Name = "Marked item", Amount = 1, Price = 1, Sum = 1, CommodityMark = arg, Ffd12 = new ChequeSaleFfd12 { MarkingCode = arg } };
                     return ffd.CheckFfd12Marking(new CheckFfd12MarkingTask { ChequeSale = sale }, Cashier);
                 case "status": return Register.GetCashRegisterStatus(new GetCashRegisterStatusTask());
                 case "data": return Register.GetCashRegisterData();

@@ -1072,6 +1072,7 @@ namespace Brarovo.Front.Api.BrariTec {
             // in the order of knownTags, decides how the line is printed.
             foreach (string line in lines) {
                 try {
+                    xmlList = null;
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(line);
                     foreach (string tag in knownTags) {
