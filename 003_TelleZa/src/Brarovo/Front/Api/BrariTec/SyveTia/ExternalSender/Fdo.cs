@@ -29,7 +29,17 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia.ExternalSender
         {
             using (var client = new TcpClient { NoDelay = true, ReceiveTimeout = Timeout, SendTimeout = Timeout })
             {
-                if (!client.ConnectAsync(host, port).Wait(Timeout))
+                bool connected;
+                try
+                {
+                    connected = client.ConnectAsync(host, port).Wait(Timeout);
+                }
+                catch (AggregateException ex)
+                {
+                    throw new Exception($"({op}) Нет связи с сервером {host}:{port}: {ex.InnerException?.Message}");
+                }
+
+                if (!connected)
                 {
                     throw new Exception($"({op}) Нет связи с сервером {host}:{port}");
                 }
