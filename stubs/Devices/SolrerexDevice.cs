@@ -24,7 +24,7 @@ namespace FiscalDevices
         // VAT counters of GET INFO="1" by the TAX of ADD ITEM (1..6): tag and rate; 0% and "no VAT"
         // count the turnover.
         private static readonly (string Tag, int Rate)[] VatTags =
-            { (null, 0), ("T1139", 20), ("T1140", 10), ("T1141", 20), ("T1142", 10), ("T1143", 0), ("T1183", 0) };
+            { (null, 0), ("T1139", 22), ("T1140", 10), ("T1141", 22), ("T1142", 10), ("T1143", 0), ("T1183", 0) };
 
         private readonly List<string> _commands = new List<string>();
         private readonly StringBuilder _partial = new StringBuilder();
@@ -34,7 +34,7 @@ namespace FiscalDevices
         private byte[] _markRequest;
         private int _okpRequest = 1;
 
-        /// <param name="port">TCP port (0 = a free one below 32768, see Port after Start).</param>
+        /// <param name="port">TCP port (0 = a free one, see Port after Start).</param>
         /// <param name="pendingOfd">Documents waiting for the OFD (GET INFO="OFD" COUNT).</param>
         /// <param name="pendingOism">Notifications waiting for the OISM (GET INFO="NOT" PENDING).</param>
         /// <param name="okpUpdate">The marking keys need an update (GET INFO="KEY" NeedUpdate="1").</param>

@@ -27,11 +27,11 @@ namespace FrontHost
         public ICashRegisterFactory Factory { get; private set; }
         public ICashRegister Register { get; private set; }
 
-        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
             Converters = { new DocumentConverter() },
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-        });
+        };
 
         public static PluginHost Load(Assembly assembly)
         {
@@ -110,14 +110,10 @@ namespace FrontHost
             }
 
             json.Remove("Products");
-            return json.ToObject<T>(Json);
+            return json.ToObject<T>(JsonSerializer.Create(JsonSettings));
         }
 
-        public static string ToJson(object result) => JsonConvert.SerializeObject(result, Formatting.None, new JsonSerializerSettings
-        {
-            Converters = { new DocumentConverter() },
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-        });
+        public static string ToJson(object result) => JsonConvert.SerializeObject(result, JsonSettings);
 
         public static string ErrorJson(Exception e) => ToJson(new
         {
