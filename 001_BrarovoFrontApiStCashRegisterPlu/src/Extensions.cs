@@ -158,6 +158,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
             return ((ushort)(data[offset] | (data[offset + 1] << 8)));
         }
 
+        public static ushort ConvertToUshort(byte[] data) => ConvertToUshort(data, 0);
+
         /// <summary>
         /// Кодировка используемая ФР
         /// </summary>

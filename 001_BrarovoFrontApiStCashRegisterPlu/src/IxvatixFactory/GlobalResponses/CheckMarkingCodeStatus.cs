@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.GlobalResponses.Enums;
+using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses.Enums;
 
-namespace Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.GlobalResponses
+namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
 {
     /// <summary>
     /// Parses the reply to a marking-code check: error code, five status bytes, then optional TLV

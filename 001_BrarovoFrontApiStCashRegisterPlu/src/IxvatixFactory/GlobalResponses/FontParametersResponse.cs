@@ -1,6 +1,6 @@
 using System;
 
-namespace Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.GlobalResponses
+namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
 {
     /// <summary>
     /// Ответ на запрос параметров шрифта

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Brarovo.Front.Api.StCashRegisterPlugin.LLevel;
 
-namespace Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.LLevel
+namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 {
     /// <summary>
     /// Base for the serial and TCP transports: drives the ENQ/ACK handshake, sends a prepared

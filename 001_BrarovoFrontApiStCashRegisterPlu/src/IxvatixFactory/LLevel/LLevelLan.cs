@@ -3,7 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using Brarovo.Front.Api.StCashRegisterPlugin.LLevel;
 
-namespace Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.LLevel
+namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 {
     /// <summary>
     /// TCP transport. All commands go through one lock, so a single exchange uses the socket at a

@@ -1,7 +1,7 @@
 using System;
 using RJCP.IO.Ports;
 
-namespace Brarovo.Front.Api.StCashRegisterPlugin.IxvatixFactory.LLevel
+namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 {
     /// <summary>
     /// Serial transport: 8N1 with no handshake, one exchange at a time under the port lock.

@@ -372,9 +372,9 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             response.AddRange(BitConverter.GetBytes((ushort)req.Length));
             response.AddRange(req);
 
-            // The free flag picks AddTlv2 (FF0Ch) in place of AddTlv (FF4Dh). The payload is the
+            // The free flag picks AddFreeTlv (FF0Ch) in place of AddTlv (FF4Dh). The payload is the
             // same for both.
-            var command = free ? EnumGlobalCommand.AddTlv2 : EnumGlobalCommand.AddTlv;
+            var command = free ? EnumGlobalCommand.AddFreeTlv : EnumGlobalCommand.AddTlv;
             var res = _llevel.Execute(ShtrihHelper.CreateCommand(
                 command, _password, response.ToArray(), _trace));
             ShtrihHelper.ProcessResponse(_llevel, res, command, _trace);
@@ -608,7 +608,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
         public void CloseCheque(Dictionary<string, decimal> registerPayments, decimal prepayment, decimal credit, decimal consideration, decimal roundSum, int taxType)
         {
             var useV4 = Extensions.EnableNewTaxes2026 && _capabilities.SupportsVat22;
-            var command = useV4 ? EnumPosCenterCommand.CloseChequeV4 : EnumPosCenterCommand.CloseChequeV3;
+            var command = useV4 ? EnumPosCenterCommand.FNCloseChequeExV4 : EnumPosCenterCommand.FNCloseCheckExV3;
             var commandName = useV4 ? "FF7Bh CloseCheque №4" : "FF76h CloseCheque №3";
 
             if (_trace)
