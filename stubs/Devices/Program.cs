@@ -2,6 +2,7 @@
 //   mono FiscalDevices.exe solrerex PORT [--server PORT] [--ofd N] [--oism N] [--okp] [--ver X.Y.Z]
 //                                        [--tax 0,2] [--mark-ext N] [--seconds N]
 //   mono FiscalDevices.exe ofd PORT [--seconds N]
+//   mono FiscalDevices.exe shtrih PORT [MODEL] [--name TEXT] [--seconds N]   (MODEL: number, r2, poscenter)
 // Prints "listening on PORT" and runs until Ctrl+C, or for N seconds with --seconds.
 using System;
 using System.Collections.Generic;
@@ -41,6 +42,10 @@ namespace FiscalDevices
                     case "ofd":
                         device = new OfdServer(port);
                         break;
+                    case "shtrih":
+                        var model = args.Length > 2 && !args[2].StartsWith("--") ? ShtrihDevice.ParseModel(args[2]) : ShtrihDevice.R2Model;
+                        device = model == null ? null : new ShtrihDevice(port, model.Value, Option("--name", null));
+                        break;
                 }
             }
 
@@ -49,6 +54,7 @@ namespace FiscalDevices
                 Console.Error.WriteLine("usage: FiscalDevices.exe solrerex PORT [--server PORT] [--ofd N] [--oism N] [--okp] " +
                                         "[--ver X.Y.Z] [--tax 0,2] [--mark-ext N] [--seconds N]");
                 Console.Error.WriteLine("       FiscalDevices.exe ofd PORT [--seconds N]");
+                Console.Error.WriteLine("       FiscalDevices.exe shtrih PORT [MODEL: number, r2, poscenter] [--name TEXT] [--seconds N]");
                 return 2;
             }
 

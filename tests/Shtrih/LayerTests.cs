@@ -6,12 +6,36 @@ using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.StCashRegisterPlugin;
 using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory;
 using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel;
+using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCenter;
+using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.R2Electro;
+using FiscalDevices;
 using Xunit;
 
 namespace Brarovo.Plugins.Tests.Shtrih
 {
     public class LayerTests
     {
+        [Theory]
+        [InlineData(ShtrihDevice.R2Model, null, typeof(R2MiddleWare))]
+        [InlineData(ShtrihDevice.PosCenterModel, null, typeof(PosCenterMiddleWare))]
+        [InlineData(0, "РР-04Ф", typeof(R2MiddleWare))]
+        [InlineData(0, "ФР-02", typeof(PosCenterMiddleWare))]
+        public void StrategyIdentifiesTheModelOverLanAndPicksItsDriver(byte model, string name, Type driver)
+        {
+            using (var device = new ShtrihDevice(0, model, name))
+            {
+                device.Start();
+                using (var strategy = new ShtrihStrategy(EnumConnectionType.Lan, "127.0.0.1", device.Port.ToString(), 30, false))
+                {
+                    Assert.IsType(driver, strategy.SetPrinterType());
+                    Assert.Equal(model, strategy.DeviceModel);
+                    Assert.True(strategy.Capabilities.SupportsVat22);
+                }
+
+                Assert.StartsWith("SHTRIH FC device type", device.Lines.First());
+            }
+        }
+
         [Fact]
         public void FrameCarriesLengthPasswordDataAndLrc()
         {
