@@ -4,12 +4,11 @@ using System.Linq;
 namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
 {
     /// <summary>
-    /// Reply to GetDeviceType (FCh): command code, error code, device type, subtype, protocol
+    /// Reply to GetDeviceType (FCh): command code, error code (checked before), device type, subtype, protocol
     /// version and subversion, model, language, then the device name in CP1251.
     /// </summary>
     internal sealed class DeviceInfoResponse
     {
-        public byte ErrorCode { get; }
         public byte DeviceType { get; }
         public byte DeviceSubType { get; }
         public byte ProtocolVersion { get; }
@@ -23,7 +22,6 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
             if (data == null || data.Length < 8)
                 throw new ArgumentException("FCh: ожидается не менее 8 байт ответа.");
 
-            ErrorCode = data[1];
             DeviceType = data[2];
             DeviceSubType = data[3];
             ProtocolVersion = data[4];
