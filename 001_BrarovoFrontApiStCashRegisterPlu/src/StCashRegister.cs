@@ -610,12 +610,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
         /// </summary>
         private void SetCashier(IShortEcrStatusResponse status, string cashierName)
         {
-            _printer.WriteTable(2, status.OperatorNumber, 2, string.IsNullOrEmpty(cashierName) ? "iiko" : cashierName.TrimLen(64));
+            _printer.WriteTable(2, status.OperatorNumber, 2, string.IsNullOrEmpty(cashierName) ? "Кассир" : cashierName.TrimLen(64));
         }
 
         private void AddCashierAndCustomer(ChequeTask task)
         {
-            _printer.AddTlv(1021, string.IsNullOrEmpty(task.CashierName) ? "iiko" : task.CashierName.TrimLen(64), true);
+            _printer.AddTlv(1021, string.IsNullOrEmpty(task.CashierName) ? "Кассир" : task.CashierName.TrimLen(64), true);
             if (!string.IsNullOrEmpty(task.CashierTaxpayerId))
                 _printer.AddTlv(1203, task.CashierTaxpayerId, true);
             var customer = string.IsNullOrEmpty(task.OfdEmail) ? task.OfdPhoneNumber : task.OfdEmail;
