@@ -21,7 +21,7 @@ using Brarovo.Front.Api.Extensions;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Extension;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Interface;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalData;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalData;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Properties;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Service.Project;
 using Brarovo.Front.Api.UI;

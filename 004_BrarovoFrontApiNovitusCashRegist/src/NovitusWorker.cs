@@ -6,31 +6,30 @@ using Force.Crc32;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Enums;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Extension;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.Helper;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Cash;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashOut;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashRead;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashierLogin;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashierState;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CloseInvoice;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CloseReceipt;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Control;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.DrawerAction;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceCancel;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalData;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalDataResult;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Payment;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PaymentAdvance;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PeriodicalReport;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Receipt;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ReceiptCancel;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Report;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXml;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Cash;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashOut;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashRead;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashierLogin;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CashierState;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CloseInvoice;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.CloseReceipt;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Control;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.DrawerAction;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceCancel;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalData;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.NonfiscalDataResult;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Payment;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PaymentAdvance;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PeriodicalReport;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Receipt;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ReceiptCancel;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Report;
 using System.Collections.Generic;
 using System.Linq;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ErrorMode;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ErrorMode;
+using PaymentType = Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PaymentType;
 
 // ReSharper disable StringLiteralTypo
 namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
@@ -208,7 +207,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 		/// http://www.novitus.pl/wiki/show/Jawne_standardy_wspol#sto
 		/// 
 		/// <returns></returns>
-		public GetCheckoutResult GetCheckout(string type)
+		public GetCheckoutResult GetCheckout(string type = null)
 		{
 			// Every field except type is sent as "?".
 			GetCheckoutCommand command = new GetCheckoutCommand("checkout", type, "?", "?", "?", "?", "?", "?", "?", "?", "?", "?", "?", "?");

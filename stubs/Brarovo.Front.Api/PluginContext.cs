@@ -22,6 +22,11 @@ namespace Brarovo.Front.Api
 
         public static bool IsShutdown { get; private set; }
 
+        // Not set by the runner: nothing calls them (004's context wrapper hands them on).
+        public static INotificationService Notifications { get; private set; }
+
+        public static IPluginIntegrationService Integration { get; private set; }
+
         // Called by whoever plays the host before a plug-in is created; a null log keeps the console log.
         public static void Initialize(IOperationService operations, ILog log = null)
         {

@@ -52,6 +52,7 @@ namespace Brarovo.Front.Api.Data.Device.Tasks
     {
         public string Name { get; set; }
         public string Code { get; set; }
+        public string Address { get; set; }
     }
 
     public class ChequeTask

@@ -35,6 +35,8 @@ namespace RJCP.IO.Ports
         }
 
         public Handshake Handshake { get => (Handshake)_port.Handshake; set => _port.Handshake = (System.IO.Ports.Handshake)value; }
+        public bool DtrEnable { get => _port.DtrEnable; set => _port.DtrEnable = value; }
+        public bool RtsEnable { get => _port.RtsEnable; set => _port.RtsEnable = value; }
         public bool IsOpen => _port.IsOpen;
         public int BytesToRead => _port.BytesToRead;
         public override bool CanTimeout => true;

@@ -1,6 +1,6 @@
 using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Orders;
-using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
+using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin.Models;
 
 namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps

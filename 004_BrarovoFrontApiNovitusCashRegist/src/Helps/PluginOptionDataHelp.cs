@@ -2,7 +2,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
 {
     using Brarovo.Front.Api.NovitusCashRegisterPlugin.Enums;
     using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML;
-    using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
+    using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.InvoiceData;
 
     /// <summary>
     /// Hold a series of methods to build <see cref="OptionData"/> object for printer function.

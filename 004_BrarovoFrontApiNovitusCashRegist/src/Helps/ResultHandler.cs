@@ -6,7 +6,6 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
     using Brarovo.Front.Api.Data.Device.Tasks;
     using Brarovo.Front.Api.Exceptions;
     using Brarovo.Front.Api.NovitusCashRegisterPlugin.Extension;
-    using Brarovo.Front.Api.NovitusCashRegisterPlugin.Interface.Logging;
     using Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML;
     using Brarovo.Front.Api.NovitusCashRegisterPlugin.Properties;
     using Brarovo.Front.Api.UI;

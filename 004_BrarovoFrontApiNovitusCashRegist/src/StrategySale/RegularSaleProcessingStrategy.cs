@@ -1,0 +1,17 @@
+using Brarovo.Front.Api.NovitusCashRegisterPlugin.Interface;
+using Brarovo.Front.Api.NovitusCashRegisterPlugin.Models;
+
+namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.StrategySale
+{
+    /// <summary>
+    /// An item with neither discount nor markup.
+    /// </summary>
+    internal sealed class RegularSaleProcessingStrategy : ISaleProcessingStrategy
+    {
+        public void ProcessSale(NovitusWorker novitus, SaleData saleData)
+        {
+            novitus.AddItem(saleData.Name, saleData.Amount ?? 0, saleData.MeasureUnit, saleData.VatPtu, saleData.Price ?? 0,
+                saleData.Sum ?? 0, saleData.Recipe, saleData.SaleCharge, saleData.Plu, saleData.Description, saleData.SaleAction);
+        }
+    }
+}
