@@ -2,6 +2,7 @@
 //   mono FiscalDevices.exe solrerex PORT [--server PORT] [--ofd N] [--oism N] [--okp] [--ver X.Y.Z]
 //                                        [--tax 0,2] [--mark-ext N] [--seconds N]
 //   mono FiscalDevices.exe ofd PORT [--seconds N]
+//   mono FiscalDevices.exe novitus PORT [--seconds N]
 // Prints "listening on PORT" and runs until Ctrl+C, or for N seconds with --seconds.
 using System;
 using System.Collections.Generic;
@@ -41,6 +42,9 @@ namespace FiscalDevices
                     case "ofd":
                         device = new OfdServer(port);
                         break;
+                    case "novitus":
+                        device = new NovitusDevice(port);
+                        break;
                 }
             }
 
@@ -49,6 +53,7 @@ namespace FiscalDevices
                 Console.Error.WriteLine("usage: FiscalDevices.exe solrerex PORT [--server PORT] [--ofd N] [--oism N] [--okp] " +
                                         "[--ver X.Y.Z] [--tax 0,2] [--mark-ext N] [--seconds N]");
                 Console.Error.WriteLine("       FiscalDevices.exe ofd PORT [--seconds N]");
+                Console.Error.WriteLine("       FiscalDevices.exe novitus PORT [--seconds N]");
                 return 2;
             }
 

@@ -78,7 +78,8 @@ namespace FrontHost
             var ffd = Register as IFfdCashRegister;
             switch (parts[0])
             {
-                case "cheque": return Register.DoCheque(ReadTask<ChequeTask>(arg), View, null, Operations);
+                case "cheque": return Register.DoCheque(ReadTask<ChequeTask>(arg), View, new OperationData(), Operations);
+                case "button": return PressButton(arg);
                 case "correction": return ffd.DoFfd11Correction(ReadTask<Ffd11CorrectionTask>(arg), Cashier, View);
                 case "open-session": return Register.DoOpenSession(new OpenSessionTask { CashierName = Cashier.Name }, Cashier, View);
                 case "x-report": return Register.DoXReport(new XReportTask { CashierName = Cashier.Name }, Cashier, View);
@@ -100,6 +101,28 @@ namespace FrontHost
             }
         }
 
+        // "button CAPTION ORDER-ID TEXT": presses the payment-screen button on the order (one read from a task
+        // file, or a new one), answering its keyboard dialog with TEXT; gives the button's state.
+        private object PressButton(string arg)
+        {
+            var parts = arg.Split(new[] { ' ' }, 3);
+            var button = Operations.Buttons.FirstOrDefault(b => b.Caption == parts[0])
+                ?? throw new ArgumentException("No button " + parts[0]);
+            var id = Guid.Parse(parts[1]);
+            var order = Operations.TryGetOrderById(id) ?? new HostOrder { Id = id, OpenTime = DateTime.Now, Cashier = Cashier };
+            View.KeyboardAnswer = parts.Length > 2 ? parts[2] : null;
+            try
+            {
+                button.Callback((order, Operations, View));
+            }
+            finally
+            {
+                View.KeyboardAnswer = null;
+            }
+
+            return new { button.Caption, button.IsChecked };
+        }
+
         // A task file is the task in JSON; an optional "Products" array names the products (and units) it sells.
         public T ReadTask<T>(string file)
         {
@@ -110,7 +133,13 @@ namespace FrontHost
             }
 
             json.Remove("Products");
-            return json.ToObject<T>(JsonSerializer.Create(JsonSettings));
+            var task = json.ToObject<T>(JsonSerializer.Create(JsonSettings));
+            if (task is ChequeTask cheque)
+            {
+                Operations.AddOrder(cheque);
+            }
+
+            return task;
         }
 
         public static string ToJson(object result) => JsonConvert.SerializeObject(result, JsonSettings);
@@ -128,6 +157,14 @@ namespace FrontHost
         {
             Register?.Stop();
             Plugin?.Dispose();
+        }
+
+        // The data a register keeps with one operation (the host hands it in again on a retry).
+        private sealed class OperationData : IOperationDataContext
+        {
+            private string _data;
+            public string GetCustomData() => _data;
+            public void SetCustomData(string data) => _data = data;
         }
 
         // A Document travels in JSON as its markup text.
