@@ -107,11 +107,10 @@ namespace Brarovo.Plugins.Tests.Novitus
             PluginContext.Initialize(new HostOperations());
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var accepted = listener.AcceptTcpClientAsync();
             var worker = new NovitusWorker(ConnectorTypeEnum.Ethernet, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             Assert.True(worker.Start());
             string sent;
-            using (var client = accepted.Result)
+            using (var client = listener.AcceptTcpClient())
             {
                 var sale = new SaleData("Kawa", 2, "szt", "A", 5.00m, 10.00m, "", 0, "", "", "sale", 1.50m, null);
                 new DiscountSaleProcessingStrategy().ProcessSale(worker, sale);
