@@ -291,7 +291,7 @@ namespace FiscalDevices
                     }
 
                     var deposit = Number(c, c.Attribute("price") != null ? "price" : "value");
-                    if (Current != null)
+                    if (Current != null && (string)c.Attribute("type") != "in")
                     {
                         Current.Containers += deposit;
                     }
@@ -378,7 +378,8 @@ namespace FiscalDevices
                         throw new DeviceError(ErrTotalMismatch, $"total {Money(total)}, items {Money(d.Total)}");
                     }
 
-                    var change = Math.Min(d.CashPaid, Math.Max(0, d.Paid - d.Total));
+                    // Deposits of containers sold with the goods are paid with them and stay in the drawer.
+                    var change = Math.Min(d.CashPaid, Math.Max(0, d.Paid - d.Total - d.Containers));
                     Cash += d.CashPaid - change;
                     for (var i = 0; i < Ptu.Length; i++)
                     {
@@ -455,7 +456,7 @@ namespace FiscalDevices
             public decimal Total;
             public readonly decimal[] ByPtu = new decimal[5];
             public decimal Paid, CashPaid;
-            /// <summary>Container deposits (kept off the fiscal total).</summary>
+            /// <summary>Deposits of containers sold (type other than "in"), kept off the fiscal total.</summary>
             public decimal Containers;
             internal int Ptu;
             internal decimal LastValue;

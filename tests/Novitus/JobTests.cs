@@ -95,7 +95,7 @@ namespace Brarovo.Plugins.Tests.Novitus
                 Cheque(rig, "container-sale.json");
                 Assert.True(rig.Received("<container action=\"sale\" price=\"1.0\" type=\"out\" quantity=\"2\""));
                 Assert.True(rig.Received("total=\"16.0\""));
-                Assert.Equal(16m, rig.Device.Ptu[0]);
+                Assert.Equal((16m, 17m), (rig.Device.Ptu[0], rig.Device.Cash));
 
                 var cash = rig.Device.Cash;
                 var result = Cheque(rig, "container-return.json");
