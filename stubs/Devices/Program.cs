@@ -3,6 +3,7 @@
 //                                        [--tax 0,2] [--mark-ext N] [--seconds N]
 //   mono FiscalDevices.exe ofd PORT [--seconds N]
 //   mono FiscalDevices.exe shtrih PORT [MODEL] [--name TEXT] [--seconds N]   (MODEL: number, r2, poscenter)
+//   mono FiscalDevices.exe novitus PORT [--seconds N]
 // Prints "listening on PORT" and runs until Ctrl+C, or for N seconds with --seconds.
 using System;
 using System.Collections.Generic;
@@ -46,6 +47,9 @@ namespace FiscalDevices
                         var model = args.Length > 2 && !args[2].StartsWith("--") ? ShtrihDevice.ParseModel(args[2]) : ShtrihDevice.R2Model;
                         device = model == null ? null : new ShtrihDevice(port, model.Value, Option("--name", null));
                         break;
+                    case "novitus":
+                        device = new NovitusDevice(port);
+                        break;
                 }
             }
 
@@ -55,6 +59,7 @@ namespace FiscalDevices
                                         "[--ver X.Y.Z] [--tax 0,2] [--mark-ext N] [--seconds N]");
                 Console.Error.WriteLine("       FiscalDevices.exe ofd PORT [--seconds N]");
                 Console.Error.WriteLine("       FiscalDevices.exe shtrih PORT [MODEL: number, r2, poscenter] [--name TEXT] [--seconds N]");
+                Console.Error.WriteLine("       FiscalDevices.exe novitus PORT [--seconds N]");
                 return 2;
             }
 
