@@ -56,6 +56,8 @@ namespace FiscalDevices
         public string TaxSystems = "0";
         /// <summary>Ext of the DO MARK GET/TEST reply: 1 or 3 make DO MARK REQ hand out a request for the OISM.</summary>
         public int MarkExt;
+        /// <summary>When set, DO MARK REQ answers this error: the device refuses the code.</summary>
+        public int MarkRefusal;
         /// <summary>The OFD/OISM/OKP server (GET OFD, GET OISM, GET OKP; SET OFD changes it).</summary>
         public string ServerHost = "127.0.0.1";
         public int ServerPort;
@@ -629,9 +631,9 @@ namespace FiscalDevices
                     _note = $"code of {_mark.Length} characters: RES {res}, T2004 {t2004}";
                     return Ok(("Ext", MarkExt), ("RES", res), ("T2004", $"0x{t2004:X}"), ("T2105", 0));
                 case "REQ":
-                    if (_mark == null)
+                    if (_mark == null || MarkRefusal > 0)
                     {
-                        throw Fail(451);
+                        throw Fail(_mark == null ? 451 : MarkRefusal);
                     }
 
                     if (MarkExt == 1 || MarkExt == 3)

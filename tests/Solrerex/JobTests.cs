@@ -146,6 +146,13 @@ namespace Brarovo.Plugins.Tests.Solrerex
                 Assert.True(rig.Received("<DO MARK=\"TEST\"") && rig.Received("<DO MARK=\"RESET\" />"));
                 Assert.Equal(3, result.LocalValidateResult);
                 Assert.Equal(1, result.ItemStatusCode);
+                Assert.False(result.IsOnlineValidationError);
+                Assert.Empty(result.OnlineValidationErrorDescription);
+
+                rig.Device.MarkRefusal = 452;
+                result = rig.Run<CheckFfd12MarkingResult>("marking 0104600000000008215ABC\u001d93ABCD");
+                Assert.True(result.IsOnlineValidationError);
+                Assert.Contains("временно заблокирована", result.OnlineValidationErrorDescription);
             }
         }
 
@@ -155,7 +162,14 @@ namespace Brarovo.Plugins.Tests.Solrerex
             using (var rig = new SolrerexRig())
             {
                 rig.Run<CashRegisterResult>("open-session");
-                rig.Run<CashRegisterResult>("correction " + SolrerexRig.Example("correction.json"));
+                var fd = rig.Device.FdNumber;
+                var result = rig.Run<CashRegisterResult>("correction " + SolrerexRig.Example("correction.json"));
+                // The correction is a closed fiscal document that the next job leaves as it is.
+                Assert.Null(rig.Device.Document);
+                Assert.Equal(fd + 1, rig.Device.FdNumber);
+                Assert.Equal(500m, result.TotalCash);
+                rig.Run<CashRegisterResult>("x-report");
+                Assert.Equal(1, rig.Device.CorrectionSums[1].Count);
                 Assert.True(rig.Received("<DO CHECK=\"CORR\" TYPE=\"1\" TAX=\"0\""));
                 Assert.True(rig.Received("<T1178>2026-12-01</T1178>"));
                 // The cash of 600 is cut to the item total of 500.

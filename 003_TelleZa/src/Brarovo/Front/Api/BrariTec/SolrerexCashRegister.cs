@@ -750,14 +750,12 @@ namespace Brarovo.Front.Api.BrariTec {
                     break;
 
                 }
-                // This is reached only when no SolrerexException was raised above. If one was raised,
-                // it stays false and the device message is kept in the description instead.
-                isOnlineValidationError = true;
                 PluginHelpers.DebugJson(PluginContext.Log, reqMarkingCode);
             } catch (SolrerexException solrerexException) {
                 PluginContext.Log.Warn("BuildMarkingCodeData :: Проблемы с обработкой марки : " + saleItem.Code + " / " +
                     saleItem.Name + " / " + saleItem.CommodityMark + ". " + solrerexException.Message);
                 onlineValidationErrorDescription = solrerexException.Message;
+                isOnlineValidationError = true;
             } finally {
                 try {
                     if (isTest) {
@@ -1724,6 +1722,7 @@ namespace Brarovo.Front.Api.BrariTec {
                     task.ConsiderationSum,
                     null);
 
+                _worker?.CloseFiscalCheque();
                 _worker?.Print();
 
                 PluginContext.Log.Info($"DoFfd11Correction :: finished");
