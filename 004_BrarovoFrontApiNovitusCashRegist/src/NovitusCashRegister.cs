@@ -619,7 +619,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     {
                         var sum = payment.Sum;
                         var name = payment.Name;
-                        var payType = Helps.PluginPaymentHelp.GetPaymentType(chequeTask.CardPayments, _pluginCashRegister.GetDefaultDeviceSettings());
+                        var payType = Helps.PluginPaymentHelp.GetPaymentType(new List<ChequePayment> { payment }, _pluginCashRegister.GetDefaultDeviceSettings());
                         novitus.AddPayment(payType, NovitusXML.PaymentAction.AddPayment, sum, "payment", name);
                         Helps.ResultHandler.AddPaymentChequeResult(novitus, payType);
                     }

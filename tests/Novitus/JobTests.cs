@@ -60,7 +60,7 @@ namespace Brarovo.Plugins.Tests.Novitus
         }
 
         [Fact]
-        public void NipGivenThroughTheButtonGoesOnTheReceipt()
+        public void NipGivenThroughTheButtonGoesOnTheReceiptOfEachOrder()
         {
             using (var rig = new NovitusRig())
             {
@@ -70,6 +70,26 @@ namespace Brarovo.Plugins.Tests.Novitus
 
                 Assert.True(rig.Received("<receipt action=\"close\" systemno=\"\" checkout=\"1\" cashier=\"Anna\" total=\"30.5\" nip=\"5260001246\""));
                 Assert.Contains(rig.Host.Operations.ExternalData, d => d.Contains("\"NIP\":\"5260001246\"") && d.Contains("Receipt with NIP"));
+
+                // A press on the pressed button unpresses it; the next press asks for the next order's NIP.
+                const string next = "40000000-0000-0000-0000-000000000006";
+                rig.Run<object>($"button NIP {next} 5272871100");
+                Assert.False(rig.Host.Operations.Buttons.Single().IsChecked);
+                rig.Run<object>($"button NIP {next} 5272871100");
+                Assert.True(rig.Host.Operations.Buttons.Single().IsChecked);
+                Cheque(rig, "mixed-payments.json");
+                Assert.True(rig.Received("total=\"40\" nip=\"5272871100\""));
+            }
+        }
+
+        [Fact]
+        public void EachNonCashPaymentGoesWithTheTypeOfItsRegisterId()
+        {
+            using (var rig = new NovitusRig())
+            {
+                Cheque(rig, "mixed-payments.json");
+                Assert.True(rig.Received("<payment type=\"card\" action=\"add\" value=\"28\""));
+                Assert.True(rig.Received("<payment type=\"cheque\" action=\"add\" value=\"12\""));
             }
         }
 

@@ -135,11 +135,12 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
         {
             _log.StartMethod();
 
-            // A press while the button is already pressed only removes the stored NIP for this
-            // order; no dialog is shown.
+            // A press while the button is already pressed removes the stored NIP for this order
+            // and unpresses the button; no dialog is shown.
             if (_isPressed)
             {
                 _nIPManager.CleanNip(order.Id);
+                SetDisabled(os);
                 _log.FinishMethod();
                 return;
             }
