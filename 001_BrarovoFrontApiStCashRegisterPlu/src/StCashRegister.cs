@@ -626,7 +626,9 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
         /// <summary>
         /// Each item goes at the price it was paid at; a discount or increase from OrderCalculator
         /// is printed under it. With FFD 1.2 its unit code follows as tag 2108 and a marking code
-        /// is checked, accepted and bound to it.
+        /// is checked, accepted and bound to it. A line of more than one unit whose sum is not
+        /// quantity x price goes in two, as in 003: the rest of the quantity at that price and one
+        /// unit carrying the remainder, so that the device's line sums add up to the task's.
         /// </summary>
         private void AddSales(IEnumerable<ChequeSale> sales, int operation)
         {
@@ -637,6 +639,9 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
                 var calculation = OrderCalculator.Calculate(sale.Price ?? 0m, amount, sum);
                 PluginContext.Log.Debug($"{sale.Name} :: {calculation}", _debug);
                 var price = amount == 0m ? sum : Math.Round(sum / amount, 2, MidpointRounding.AwayFromZero);
+                var parts = amount > 1m && Math.Round(price * amount, 2, MidpointRounding.AwayFromZero) != sum
+                    ? new[] { (amount - 1m, price), (1m, sum - Math.Round(price * (amount - 1m), 2, MidpointRounding.AwayFromZero)) }
+                    : new[] { (amount, price) };
 
                 var markingCode = IsFfd12 ? GetMarkingCode(sale) : null;
                 if (markingCode != null)
@@ -646,13 +651,16 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
                     _printer.AcceptMarkingCode(true);
                 }
 
-                _printer.OperationV2(operation, amount, price, ShtrihHelper.FindTaxId(sale), 1,
-                    (sale.Name ?? string.Empty).TrimLen(128).ConvertToCp1251(), 1, GetPaymentTypeSign(sale.TransferType));
-
-                if (IsFfd12)
+                foreach (var (quantity, partPrice) in parts)
                 {
-                    var unit = PluginContext.Operations.TryGetProductById(sale.ProductId)?.MeasuringUnit?.Name ?? "шт";
-                    _printer.AddTlv(2108, (byte)Measure.GetCodeByMeasureUnitName(unit));
+                    _printer.OperationV2(operation, quantity, partPrice, ShtrihHelper.FindTaxId(sale), 1,
+                        (sale.Name ?? string.Empty).TrimLen(128).ConvertToCp1251(), 1, GetPaymentTypeSign(sale.TransferType));
+
+                    if (IsFfd12)
+                    {
+                        var unit = PluginContext.Operations.TryGetProductById(sale.ProductId)?.MeasuringUnit?.Name ?? "шт";
+                        _printer.AddTlv(2108, (byte)Measure.GetCodeByMeasureUnitName(unit));
+                    }
                 }
 
                 if (markingCode != null)

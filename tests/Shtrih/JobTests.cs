@@ -39,6 +39,19 @@ namespace Brarovo.Plugins.Tests.Shtrih
         }
 
         [Fact]
+        public void LineWhoseSumIsNotQuantityTimesPriceGoesInTwoAndTheReceiptCloses()
+        {
+            using (var rig = new ShtrihRig())
+            {
+                rig.Run<CashRegisterResult>("open-session");
+                rig.Run<CashRegisterResult>("cheque " + ShtrihRig.Example("shtrih-uneven-discount.json"));
+
+                Assert.True(rig.Received("\"Пирог\" 2.000 x 106.67 = 213.34") && rig.Received("\"Пирог\" 1.000 x 106.66 = 106.66"));
+                Assert.Equal((37000L, 37000L), (rig.Device.LastCheck.Total, rig.Device.LastCheck.Paid[0]));
+            }
+        }
+
+        [Fact]
         public void RefundReceiptTakesCashOut()
         {
             using (var rig = new ShtrihRig())
