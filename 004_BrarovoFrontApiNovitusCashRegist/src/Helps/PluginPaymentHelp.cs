@@ -20,9 +20,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
         /// <exception cref="PaymentActionFailedException">If there no payment type found.</exception>
         public static NovitusXML.PaymentType GetPaymentType(List<ChequePayment> cardPayments, CashRegisterSettings cashRegisterSettings)
         {
-            // Only the first card payment is used. Its PaymentRegisterId picks a configured
-            // payment type, whose Name must match a PaymentType member name exactly, including
-            // case. An empty list, an unknown id or an unmatched name all end in the exception.
+            // Only the first card payment is used (ProcessPayments passes each payment alone). Its
+            // PaymentRegisterId picks a configured payment type, whose Name must match a PaymentType
+            // member name exactly, including case. An empty list, an unknown id or an unmatched name
+            // all end in the exception.
             if (!Enum.TryParse(cashRegisterSettings.FiscalRegisterPaymentTypes
                     .FirstOrDefault(x => x.Id == cardPayments.FirstOrDefault()?.PaymentRegisterId)?.Name, out NovitusXML.PaymentType paymentType))
             {
