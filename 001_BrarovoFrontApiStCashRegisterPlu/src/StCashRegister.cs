@@ -651,16 +651,14 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
                     _printer.AcceptMarkingCode(true);
                 }
 
+                var unit = IsFfd12 ? PluginContext.Operations.TryGetProductById(sale.ProductId)?.MeasuringUnit?.Name ?? "шт" : null;
                 foreach (var (quantity, partPrice) in parts)
                 {
                     _printer.OperationV2(operation, quantity, partPrice, ShtrihHelper.FindTaxId(sale), 1,
                         (sale.Name ?? string.Empty).TrimLen(128).ConvertToCp1251(), 1, GetPaymentTypeSign(sale.TransferType));
 
-                    if (IsFfd12)
-                    {
-                        var unit = PluginContext.Operations.TryGetProductById(sale.ProductId)?.MeasuringUnit?.Name ?? "шт";
+                    if (unit != null)
                         _printer.AddTlv(2108, (byte)Measure.GetCodeByMeasureUnitName(unit));
-                    }
                 }
 
                 if (markingCode != null)
