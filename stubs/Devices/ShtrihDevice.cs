@@ -274,7 +274,7 @@ namespace FiscalDevices
                     full.AddRange(Flags(DrawerOpen));
                     full.AddRange(new byte[] { ModeByte(), 0, 0, (byte)'1', (byte)'0', 100, 0, 15, 6, 24 });
                     full.AddRange(new[] { (byte)now.Day, (byte)now.Month, (byte)(now.Year % 100), (byte)now.Hour, (byte)now.Minute, (byte)now.Second });
-                    full.AddRange(BitConverter.GetBytes(Serial).Reverse());
+                    full.AddRange(BitConverter.GetBytes(Serial));
                     full.Add(1);
                     full.AddRange(BitConverter.GetBytes((ushort)(ShiftOpen ? ShiftNumber - 1 : ShiftNumber)));
                     full.AddRange(new byte[] { 1, 3, 0, 0 });

@@ -196,10 +196,12 @@ namespace Brarovo.Plugins.Tests.Shtrih
             }
         }
 
-        [Fact]
-        public void StatusAndRegisterData()
+        [Theory]
+        [InlineData(ShtrihDevice.R2Model)]
+        [InlineData(ShtrihDevice.PosCenterModel)]
+        public void StatusAndRegisterData(byte model)
         {
-            using (var rig = new ShtrihRig())
+            using (var rig = new ShtrihRig(new ShtrihDevice(0, model)))
             {
                 rig.Run<CashRegisterResult>("open-session");
                 rig.Run<CashRegisterResult>("pay-in 10");

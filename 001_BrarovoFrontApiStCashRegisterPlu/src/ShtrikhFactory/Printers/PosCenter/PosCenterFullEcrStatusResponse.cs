@@ -168,12 +168,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             Time = Extensions.ParseTime(data, offset);
             offset += 3;
 
-            // The serial number is read big-endian from indexes 31–34, so bytes 00 01 02 03 give
+            // The serial number is read little-endian from indexes 31–34, so bytes 03 02 01 00 give
             // 0x00010203 = 66051.
-            SerialNumber = (uint)data[offset] << 24 |
-                           (uint)data[offset + 1] << 16 |
-                           (uint)data[offset + 2] << 8 |
-                           data[offset + 3];
+            SerialNumber = data[offset] |
+                           (uint)data[offset + 1] << 8 |
+                           (uint)data[offset + 2] << 16 |
+                           (uint)data[offset + 3] << 24;
             offset += 4;
 
             // Index 35 is skipped and not exposed.

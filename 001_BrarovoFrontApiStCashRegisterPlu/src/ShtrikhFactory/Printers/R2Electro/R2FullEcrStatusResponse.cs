@@ -88,8 +88,8 @@ internal class R2FullEcrStatusResponse : ShortEcrStatusResponse, IFullEcrStatusR
         Time = Extensions.ParseTime(data, index);
         index += 3;
 
-        // Unlike the other multi-byte fields, the serial number is read big-endian.
-        SerialNumber = (uint)data[index] << 24 | (uint)data[index + 1] << 16 | (uint)data[index + 2] << 8 | data[index + 3];
+        // The serial number is little-endian like the other multi-byte fields.
+        SerialNumber = data[index] | (uint)data[index + 1] << 8 | (uint)data[index + 2] << 16 | (uint)data[index + 3] << 24;
         index += 4;
 
         // Skips one byte that is not stored.
