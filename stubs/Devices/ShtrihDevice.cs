@@ -278,8 +278,7 @@ namespace FiscalDevices
                     full.Add(1);
                     full.AddRange(BitConverter.GetBytes((ushort)(ShiftOpen ? ShiftNumber - 1 : ShiftNumber)));
                     full.AddRange(new byte[] { 1, 3, 0, 0 });
-                    full.AddRange(BitConverter.GetBytes(Inn).Take(5));
-                    full.Add(0); // high byte of the serial's upper part
+                    full.AddRange(BitConverter.GetBytes(Inn).Take(6));
                     return full.ToArray();
                 case 0xFF01:
                     go(null);

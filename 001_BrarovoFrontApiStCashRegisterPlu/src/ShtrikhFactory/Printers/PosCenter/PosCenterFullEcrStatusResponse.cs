@@ -102,8 +102,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
         public PosCenterFullEcrStatusResponse(byte[] data)
         {
             // Only 48, 50 or 51 bytes are accepted; every other length, and null, throws before
-            // any parsing. The last byte read is index 47, so 48 bytes is the minimum; the extra
-            // bytes of the longer forms are never read.
+            // any parsing. The INN ends at index 47, so 48 bytes is the minimum; the longer forms
+            // add the serial number's upper part at indexes 48–49.
             if (data == null || (data.Length != 48 && data.Length != 50 && data.Length != 51))
             {
                 throw new ArgumentException("Data length must be 48, 50, or 51 bytes.");
@@ -191,16 +191,16 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             // Indexes 40–41 are skipped; they are not parsed into any property.
             offset += 2; // 93 (U2) - количество перегистраций после блокировки
 
-            // Five bytes from index 42 are padded with three zeros into a 64-bit value.
+            // The INN field takes six bytes from index 42; its first five, which hold any 12-digit
+            // INN, are padded with three zeros into a 64-bit value.
             // BitConverter follows host byte order, so on a little-endian host the first byte is
             // the lowest: 01 00 00 00 00 gives "1". The result is the decimal text, with no
             // leading zeros.
             Inn = BitConverter.ToUInt64(new byte[] { data[offset], data[offset + 1], data[offset + 2], data[offset + 3], data[offset + 4], 0, 0, 0}, 0).ToString();
-            // The offset advances by 4 while five bytes were read, so the next field starts at
-            // index 46.
-            offset += 4;
+            // The offset advances past the whole field, so the next field starts at index 48.
+            offset += 6;
 
-            SerialNumberHigh = Extensions.ConvertToUshort(data, offset);
+            SerialNumberHigh = data.Length > offset ? Extensions.ConvertToUshort(data, offset) : (ushort)0;
         }
     }
 }

@@ -107,12 +107,12 @@ internal class R2FullEcrStatusResponse : ShortEcrStatusResponse, IFullEcrStatusR
         index += 2; // SignificanceAttribute
 
         var innBytes = new byte[8];
-        // The INN is read as 5 little-endian bytes, yet the index advances only 4, so
-        // SerialNumberHigh starts at the INN's last byte.
+        // The INN field takes 6 bytes; its first 5 little-endian bytes hold any 12-digit INN.
+        // SerialNumberHigh follows it in the 50 and 51 byte forms only.
         Array.Copy(data, index, innBytes, 0, 5);
         Inn = BitConverter.ToUInt64(innBytes, 0).ToString(); // преобразование в число и затем в строку
-        index += 4;
+        index += 6;
 
-        SerialNumberHigh = Extensions.ConvertToUshort(data, index);
+        SerialNumberHigh = data.Length > index ? Extensions.ConvertToUshort(data, index) : (ushort)0;
     }
 }
