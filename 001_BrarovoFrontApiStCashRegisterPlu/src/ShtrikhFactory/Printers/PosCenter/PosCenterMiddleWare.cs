@@ -71,7 +71,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             var data = response.ToList();
             data.RemoveRange(0, 2);
             data.RemoveAll(x => x == 0);
-            return Encoding.UTF8.GetString(data.ToArray());
+            return Extensions.DeviceEncoding.GetString(data.ToArray());
         }
 
         public int ReadTableAsInteger(byte table, ushort rowNumber, byte field)

@@ -116,10 +116,9 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.R2Elect
             var result = response.ToList();
             result.RemoveRange(0, 2);
             // Every zero byte is removed, not just the trailing padding, so an embedded zero also
-            // disappears. The rest is decoded as UTF-8 even though WriteTable sends strings as
-            // CP1251, so Cyrillic values will not round-trip.
+            // disappears. The rest is decoded as CP1251, the code page WriteTable sends strings in.
             result.RemoveAll(x => x == 0);
-            return Encoding.UTF8.GetString(result.ToArray());
+            return Extensions.DeviceEncoding.GetString(result.ToArray());
         }
 
         public int ReadTableAsInteger(byte table, ushort rowNumber, byte field)
