@@ -1,5 +1,5 @@
 // A plain stand-in for a Shtrih-protocol fiscal register on TCP (the 001 plug-in's R2 and PosCenter
-// models). Link: ENQ is answered by NAK (ready); a frame 02 LEN CMD [PWD 4 bytes] DATA LRC (LRC = XOR
+// models). Link: ENQ is answered by NAK (ready), or by ACK and the last answer again while ReplyPending; a frame 02 LEN CMD [PWD 4 bytes] DATA LRC (LRC = XOR
 // of LEN and the bytes after it; CMD is one byte or FF xx; FC, F7 and 6B carry no password) is
 // answered by ACK and the answer frame 02 LEN CMD ERROR DATA LRC; a bad LRC is answered by NAK.
 // It keeps the state the jobs depend on (shift, receipt, documents, cash in the drawer, drawer,
@@ -67,6 +67,8 @@ namespace FiscalDevices
         private string _note;
         private string _mark;
         private byte _modeNow = 4, _modeBefore;
+        private byte[] _last;
+        private bool _resent;
 
         /// <param name="port">TCP port (0 = a free one, see Port after Start).</param>
         /// <param name="model">Model byte of the FC answer, see Models (R2Model, PosCenterModel).</param>
@@ -113,6 +115,8 @@ namespace FiscalDevices
         public byte KeyUpdate;
         /// <summary>When set, the FF61 result (tag 2106) for every code; else it follows from the code.</summary>
         public byte? MarkResult;
+        /// <summary>When set, the last answer counts as unacknowledged: ENQ gets ACK and that answer again, until the client's ACK of it.</summary>
+        public bool ReplyPending;
 
         // State.
         public bool ShiftOpen;
@@ -157,7 +161,9 @@ namespace FiscalDevices
                 if (b < 0) return;
                 if (b == Enq)
                 {
-                    stream.WriteByte(Nak);
+                    _resent = ReplyPending;
+                    if (ReplyPending) stream.Write(_last, 0, _last.Length);
+                    else stream.WriteByte(Nak);
                 }
                 else if (b == Stx)
                 {
@@ -181,9 +187,14 @@ namespace FiscalDevices
                     var answer = Answer(body.Take(length).ToArray());
                     var frame = new[] { Ack, Stx, (byte)answer.Length }.Concat(answer).ToList();
                     frame.Add(answer.Aggregate((byte)answer.Length, (x, y) => (byte)(x ^ y)));
-                    stream.Write(frame.ToArray(), 0, frame.Count);
+                    _last = frame.ToArray();
+                    stream.Write(_last, 0, _last.Length);
                 }
-                else if (b != Ack)
+                else if (b == Ack)
+                {
+                    if (_resent) ReplyPending = _resent = false;
+                }
+                else
                 {
                     Print($"SHTRIH WARNING stray byte 0x{b:X2}");
                 }

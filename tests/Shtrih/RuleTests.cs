@@ -25,6 +25,19 @@ namespace Brarovo.Plugins.Tests.Shtrih
         }
 
         [Fact]
+        public void AnswerLeftUnacknowledgedIsAcknowledgedOnTheNextStartAndTheJobRuns()
+        {
+            using (var rig = new ShtrihRig())
+            {
+                rig.Device.ReplyPending = true;
+                rig.Host.Register.Start();
+                rig.Run<CashRegisterResult>("open-session");
+                Assert.False(rig.Device.ReplyPending);
+                Assert.True(rig.Device.ShiftOpen);
+            }
+        }
+
+        [Fact]
         public void PayOutBeyondTheDrawerIsRefusedWithTheDeviceText()
         {
             using (var rig = new ShtrihRig())

@@ -54,10 +54,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                         {
                             int savedTimeout = stream.ReadTimeout;
                             // Short timeout so the drain loop ends quickly; the drain normally
-                            // ends by a TimeoutException, which the catch below counts as a failed
-                            // attempt.
+                            // ends by a read timeout (TimeoutException, or IOException on a
+                            // socket), which ends the drain and the pending reply is acknowledged.
                             stream.ReadTimeout = 500;
                             try { while (stream.ReadByte() != -1) { } }
+                            catch (TimeoutException) { }
+                            catch (IOException) { }
                             finally { stream.ReadTimeout = savedTimeout; }
 
                             if (stream.CanWrite)
