@@ -49,8 +49,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
             }
 			catch (Exception ex)
 			{
-				PluginContext.Log.Warn(string.Concat("Cash register factory: '", _cashRegisterFactory.CodeName, "' wasn't registered. Reason: ", ex.Message));
-                PluginContext.Operations.AddErrorMessage(ex.Message, _cashRegisterFactory.CodeName, null);
+				PluginContext.Log.Warn(string.Concat("Cash register factory: '", _cashRegisterFactory?.CodeName, "' wasn't registered. Reason: ", ex.Message));
+                PluginContext.Operations.AddErrorMessage(ex.Message, _cashRegisterFactory?.CodeName, null);
 				PluginContext.Shutdown();
                 return;
 			}
