@@ -166,10 +166,13 @@ public static class Measure
             PluginContext.Log.Warn($"Cannot reload measure units: {ex.Message}");
         }
 
-        // Refills the existing dictionary in place instead of replacing the Lazy instance.
+        // Refills the existing dictionary in place instead of replacing the Lazy instance: the new
+        // values are set first and only then the units the new set lacks are removed, so a lookup
+        // meanwhile never misses a unit both sets hold.
         // Touching Cache here runs LoadCache first if it has not run yet.
-        Cache.Clear();
         foreach (var kvp in merged)
             Cache[kvp.Key] = kvp.Value;
+        foreach (var key in Cache.Keys.Where(k => !merged.ContainsKey(k)))
+            Cache.TryRemove(key, out _);
     }
 }
