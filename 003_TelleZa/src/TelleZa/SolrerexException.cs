@@ -13,11 +13,10 @@ namespace TelleZa
     public class SolrerexException : Exception
     {
         /// <summary>
-        /// This public field hides Exception.Message. These constructors pass no message to the
-        /// base exception. So code that reads Message through an Exception reference, including
-        /// ToString and most logging, sees the default .NET text instead of this value.
+        /// This overrides Exception.Message, so code that reads Message through an Exception
+        /// reference, including ToString and most logging, sees this value.
         /// </summary>
-        public string Message;
+        public override string Message { get; }
 
         public string FSE;
         public string TAG;
@@ -27,10 +26,10 @@ namespace TelleZa
         /// <summary>
         /// Maps device error codes to Russian descriptions, used only for error elements not named
         /// ERROR. Codes go up to 0x260, so they do not fit in a byte. A code missing from the
-        /// table, such as anything from 0x8E to 0xC7, leaves Message unset. A code mapped to an
-        /// empty string gives a message holding just the bracketed number. The table is an instance
-        /// field rebuilt for every exception, so a duplicate key would make every constructor throw
-        /// ArgumentException.
+        /// table, such as anything from 0x8E to 0xC7, gives the bracketed number and the element
+        /// text. A code mapped to an empty string gives a message holding just the bracketed
+        /// number. The table is an instance field rebuilt for every exception, so a duplicate key
+        /// would make every constructor throw ArgumentException.
         /// </summary>
         private readonly Dictionary<int, string> errorCode = new Dictionary<int, string>
         {
@@ -277,12 +276,15 @@ namespace TelleZa
             }
             else
             {
-                // Any other element name ends up here. Message stays null unless No holds a code
-                // found in the table.
+                // Any other element name ends up here. Message is the code and the element text
+                // unless No holds a code found in the table.
                 var noAttr = error.Attribute("No");
                 var fseAttr = error.Attribute("FSE");
                 var tagAttr = error.Attribute("TAG");
                 var parAttr = error.Attribute("PAR");
+                FSE = fseAttr?.Value;
+                TAG = tagAttr?.Value;
+                PAR = parAttr?.Value;
 
                 // Only non-empty attributes are listed, always in the order FSE, TAG, PAR.
                 var errParams = new List<string>();
@@ -290,6 +292,7 @@ namespace TelleZa
                 if (!string.IsNullOrEmpty(fseAttr?.Value)) errParams.Add($"FSE: {fseAttr.Value}");
                 if (!string.IsNullOrEmpty(tagAttr?.Value)) errParams.Add($"TAG: {tagAttr.Value}");
                 if (!string.IsNullOrEmpty(parAttr?.Value)) errParams.Add($"PAR: {parAttr.Value}");
+                Message = $"({noAttr?.Value}) {error.Value}{(errParams.Any() ? " (" + string.Join(",", errParams) + ")" : "")}";
 
                 // No is parsed as decimal text, so No="21" selects the entry written as 0x15, and
                 // No="500" selects 0x1F4.

@@ -827,13 +827,13 @@ namespace TelleZa
             e.SetAttributeValue("CHECK", "BEGIN");
             Execute(e);
 
-            // These ADD DATA elements are built but never passed to Execute, so nothing from them
-            // reaches the device.
+            // Each ADD DATA element carries one T1008 to the device.
             if (!string.IsNullOrEmpty(ofdEmail))
             {
                 var add = new XElement("ADD");
                 add.SetAttributeValue("DATA", string.Empty);
                 add.Add(new XElement("T1008", ofdEmail));
+                Execute(add);
             }
 
             if (!string.IsNullOrEmpty(ofdPhone))
@@ -841,6 +841,7 @@ namespace TelleZa
                 var addPhone = new XElement("ADD");
                 addPhone.SetAttributeValue("DATA", string.Empty);
                 addPhone.Add(new XElement("T1008", ofdPhone));
+                Execute(addPhone);
             }
         }
 
@@ -925,9 +926,7 @@ namespace TelleZa
             if (avans.HasValue) xp.SetAttributeValue("PC", $"{(int)(avans.Value * (decimal)100)}");
             if (credit.HasValue) xp.SetAttributeValue("PD", $"{(int)(credit.Value * (decimal)100)}");
             if (preds.HasValue) xp.SetAttributeValue("PE", $"{(int)(preds.Value * (decimal)100)}");
-            // This writes the same PE attribute as preds. When both are given, the round value is
-            // the one sent.
-            if (round.HasValue) xp.SetAttributeValue("PE", $"{(int)(round.Value * (decimal)100)}");
+            if (round.HasValue) xp.SetAttributeValue("ROUND", $"{(int)(round.Value * (decimal)100)}");
             Execute(xp);
         }
 

@@ -84,16 +84,16 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             var paidSumKop = (long)Math.Round(paidSum * 100M);
 
             // Integer division truncates. Example: price 10.00, amount 0.333, paid 3.34 gives
-            // 1000*333/1000 = 333 kopecks calculated, so diff = +1 and the result is (0, 0.01).
+            // 1000*333/1000 = 333 kopecks calculated, so diff = +1 and the result is (0.01, 0).
             var calcPaidSumKop = priceKop * amountGram / 1000;
             var diff = paidSumKop - calcPaidSumKop;
-            // A negative diff becomes the first tuple element and a positive one the second. Zero
-            // gives (0, 0).
+            // A negative diff (paid less) becomes the second tuple element, the discount, and a
+            // positive one (paid more) the first, the increase. Zero gives (0, 0).
             if (diff < 0L)
-                return ((decimal)(-diff) / 100.0M, 0m);
+                return (0m, (decimal)(-diff) / 100.0M);
 
             return diff > 0L
-                ? (0m, (decimal)diff / 100.0M)
+                ? ((decimal)diff / 100.0M, 0m)
                 : (0m, 0m);
         }
 

@@ -117,6 +117,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia.Dto
                 T2100 = value == null ? (int?)null : int.Parse(value);
             }
         }
+        [XmlIgnore]
         public int? T2109 { get; set; }
         [XmlAttribute(AttributeName = "T2109")]
         public string T2109Legacy
