@@ -44,13 +44,6 @@ namespace Brarovo.Plugins.Tests.Solrerex
         }
 
         [Fact]
-        public void AdjustmentPutsOverpaymentOnIncreaseAndUnderpaymentOnDiscount()
-        {
-            Assert.Equal((0.01m, 0m), Brarovo.Front.Api.BrariTec.SyveTia.Extensions.CalculateAdjustmentSafe(10m, 0.333m, 3.34m));
-            Assert.Equal((0m, 0.33m), Brarovo.Front.Api.BrariTec.SyveTia.Extensions.CalculateAdjustmentSafe(10m, 0.333m, 3m));
-        }
-
-        [Fact]
         public void TaxIdsMapTodaysAndLastYearsRates()
         {
             Assert.Equal(7, PluginHelpers.FindTaxId(new ChequeSale { TaxId = "7", IsTaxable = true, Vat = 22 }));

@@ -46,9 +46,8 @@ namespace TelleZa
                 throw new Exception($"({GetType().Name}) Неверное количество входных аргументов");
 
             address = args[0];
-            // Args are address, then port. The port must fit in Int16, so values above 32767 throw
-            // OverflowException.
-            port = Convert.ToInt16(args[1]);
+            // Args are address, then port.
+            port = Convert.ToInt32(args[1]);
         }
 
         public string Execute(string command)
