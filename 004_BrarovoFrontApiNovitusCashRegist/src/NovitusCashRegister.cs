@@ -313,7 +313,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     System.Threading.Thread.Sleep(1000);
 
                     var getDeviceResult = novitus.GetDeviceDLE2();
-                    if (getDeviceResult.XmlDLE2Data.Waiting_user_action == "yes")
+                    if (getDeviceResult?.XmlDLE2Data.Waiting_user_action == "yes")
                     {
                         Log.InfoFormat("DoXReport :: Error : waiting for user action!");
                         viewManager.ShowClosePopup(PluginResources.WaitForUserAction, PluginResources.WaitForUserAction);
@@ -383,7 +383,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     System.Threading.Thread.Sleep(1000);
 
                     var getDeviceResult = novitus.GetDeviceDLE2();
-                    if (getDeviceResult.XmlDLE2Data.Waiting_user_action == "yes")
+                    if (getDeviceResult?.XmlDLE2Data.Waiting_user_action == "yes")
                     {
                         Log.InfoFormat("DoZReport :: Error : waiting for user action!");
                         viewManager.ShowClosePopup(PluginResources.WaitForUserAction, PluginResources.WaitForUserAction);
@@ -2073,7 +2073,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 
             var restart = _novitusConnectionManager.RestartRequired();
 
-            NovitusWorker.comPortTimeout = (int)(_pluginCashRegister.NovitusCommandTimeout.Value ?? 400);
+            NovitusWorker.comPortTimeout = (int)(_pluginCashRegister.NovitusCommandTimeout.Value ?? 4000);
 
             if (restart)
             {
@@ -2205,6 +2205,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     PluginContext.Log.Error($"{System.Reflection.MethodBase.GetCurrentMethod().Name}: '{DeviceName} ({DeviceId})' was stopped, because printer couldn't be open.");
                     PluginContext.Log.Error(e.Message ?? "");
                     this.state = Front.Api.Data.Device.State.FailDetected;
+                    novitus = null;
                     Stop();
                 }
                 catch (Exception ex)
@@ -2212,6 +2213,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     PluginContext.Log.Error($"{System.Reflection.MethodBase.GetCurrentMethod().Name}: '{DeviceName} ({DeviceId})' internal error.");
                     PluginContext.Log.Error(ex.Message ?? "");
                     this.state = Front.Api.Data.Device.State.FailDetected;
+                    novitus = null;
                     Stop();
                 }
             });

@@ -576,12 +576,12 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
             // Text is encoded with the Windows-1250 code page before hashing. Every character of
             // command is hashed, including any leading '<'.
             var convert = System.Text.Encoding.GetEncoding(1250).GetBytes(command);
-            // Format "X2" pads to two digits only. For example, 0x1A2B3C4D gives "1a2b3c4d", but
-            // 0x000ABCDE gives "abcde", which is five characters. The result is always lowercase.
+            // Format "X8" pads to eight digits. For example, 0x1A2B3C4D gives "1a2b3c4d" and
+            // 0x000ABCDE gives "000abcde". The result is always lowercase.
             var convertToUTF = Crc32Algorithm.Compute(convert);
 
             //convert bytes to hex value
-            string crc = convertToUTF.ToString("X" + 2).ToLower();
+            string crc = convertToUTF.ToString("X" + 8).ToLower();
             return crc;
         }
 
@@ -643,9 +643,9 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     request = request.Replace(" />", "></cash>");
                 }
 
-                // Only InvalidOperationException from the write is caught. It is logged and the
-                // read loop still runs with the request as built. Any other exception from
-                // serialization or writing leaves the method before the loop.
+                // An InvalidOperationException from the write (port closed or not open) is
+                // logged and passed on, so no reply is read or faked for a command not sent. Any
+                // other exception from serialization or writing also leaves the method.
                 _port.WriteStr(request);
                 // Short fixed pause between the write and the first read.
                 Thread.Sleep(10);
@@ -653,6 +653,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
             catch (InvalidOperationException ioe)
             {
                 PluginContext.Log.DebugError($"NovitusWorker: write to Port Error :: {ioe.Message}");
+                throw;
             }
 
             // poniżej trzy próby uzyskania poprawnej odpowiedzi od portu w trzech iteracjach z przerwami na x/1000 sekundy

@@ -1,7 +1,7 @@
 // A plain stand-in for a Novitus fiscal printer on its XML protocol over TCP: one persistent
 // connection, each request a <packet>...</packet> in windows-1250 with no framing or checksum,
-// holding one or more commands. A reply is sent (one write, wrapped in <packet>) only for the
-// requests whose answer the 004 plug-in reads; a failed command is reported by <enq
+// holding one or more commands. A reply is sent (one write, or two with SplitReplies; wrapped in
+// <packet>) only for the requests whose answer the 004 plug-in reads; a failed command is reported by <enq
 // lastcommanderror="yes"/> and its code by <error action="get"/>. It keeps the state the 004
 // plug-in's jobs depend on (open receipt or invoice, cash, receipt number, cashier, day totals per
 // PTU, drawer) and prints one line per command.
@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -43,6 +44,7 @@ namespace FiscalDevices
         public const int ErrNotEnoughCash = 1004;
 
         private readonly List<(int Error, string Element, string Action)> _failures = new List<(int, string, string)>();
+        private readonly List<string> _unanswered = new List<string>();
         private string _note;
 
         /// <param name="port">TCP port (0 = a free one, see Port after Start).</param>
@@ -53,6 +55,8 @@ namespace FiscalDevices
         // Status bits of <dle2/> (the plug-in refuses to work while WaitingForUser).
         public bool Online = true, PaperError, PrinterError, PaperNearEnd, WaitingForUser;
         public string Version = "3.10";
+        /// <summary>Each reply goes in two writes, the second holding the end of its closing tag.</summary>
+        public bool SplitReplies;
 
         // State.
         /// <summary>The open receipt or invoice, or null.</summary>
@@ -89,6 +93,14 @@ namespace FiscalDevices
             lock (_failures) _failures.Add((error, element, action));
         }
 
+        /// <summary>
+        /// Leaves the next request of each element named unanswered, in this order (a device that does not answer).
+        /// </summary>
+        public void AnswerNot(params string[] elements)
+        {
+            lock (_unanswered) _unanswered.AddRange(elements);
+        }
+
         protected override void Serve(TcpClient client)
         {
             client.ReceiveTimeout = 0; // one persistent connection, idle between commands
@@ -108,7 +120,13 @@ namespace FiscalDevices
                     if (reply != null)
                     {
                         var data = DeviceEncoding.GetBytes(reply);
-                        stream.Write(data, 0, data.Length);
+                        var first = SplitReplies ? data.Length - 4 : data.Length;
+                        stream.Write(data, 0, first);
+                        if (first < data.Length)
+                        {
+                            Thread.Sleep(100);
+                            stream.Write(data, first, data.Length - first);
+                        }
                     }
                 }
             }
@@ -130,6 +148,14 @@ namespace FiscalDevices
             }
 
             var answered = !Unanswered.Any(request.Contains);
+            lock (_unanswered)
+            {
+                if (answered && _unanswered.Count > 0 && packet.Elements().FirstOrDefault()?.Name.LocalName == _unanswered[0])
+                {
+                    _unanswered.RemoveAt(0);
+                    answered = false;
+                }
+            }
             var replies = new List<XElement>();
             foreach (var command in packet.Elements().SelectMany(e => e.Name.LocalName == "container" && e.HasElements ? e.Elements() : new[] { e }))
             {
@@ -197,7 +223,7 @@ namespace FiscalDevices
                         Yes("intransaction", InTransaction), Yes("lasttransactioncorrect", true));
                 case "dle":
                 case "dle2":
-                    var dle = new XElement("dle", Yes("online", Online), Yes("papererror", PaperError), Yes("printererror", PrinterError));
+                    var dle = new XElement(name, Yes("online", Online), Yes("papererror", PaperError), Yes("printererror", PrinterError));
                     return name == "dle" ? dle : dle.With(new XAttribute("lasterror", LastError), new XAttribute("printout_count", LastReceipt),
                         new XAttribute("receiptcount", ReceiptCount), Yes("pending_report", false), Yes("waiting_for_user_action", WaitingForUser),
                         Yes("in_menu", false), Yes("head_open", false), Yes("intransaction", InTransaction), Yes("additional_lines_mode", false),

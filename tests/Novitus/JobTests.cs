@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
+using Brarovo.Front.Api.Data.Device.Settings;
 using Brarovo.Front.Api.Exceptions;
 using Brarovo.Front.Api.NovitusCashRegisterPlugin;
 using FiscalDevices;
@@ -223,7 +224,7 @@ namespace Brarovo.Plugins.Tests.Novitus
         }
 
         [Fact]
-        public void StatusReportsPaperAndPrinterErrors()
+        public void StatusReportsPaperAndPrinterErrorsAndPaperNearEnd()
         {
             using (var rig = new NovitusRig())
             {
@@ -231,6 +232,8 @@ namespace Brarovo.Plugins.Tests.Novitus
                 rig.Device.PaperError = true;
                 rig.Device.PrinterError = true;
                 Assert.Equal("Printer Error", rig.Run<CashRegisterStatus>("status").StatusBarInfo);
+                rig.Device.PaperNearEnd = true;
+                Assert.Equal("Paper Near End", rig.Run<CashRegisterStatus>("status").StatusBarInfo);
             }
         }
 
@@ -239,11 +242,49 @@ namespace Brarovo.Plugins.Tests.Novitus
         {
             using (var rig = new NovitusRig())
             {
+                // The closing tag of each reply comes split between two reads.
+                rig.Device.SplitReplies = true;
                 rig.Device.Cash = 12.34m;
                 rig.Device.LastReceipt = 7;
                 rig.Device.Ptu[2] = 5m;
                 var result = rig.Run<CashRegisterResult>("data");
                 Assert.Equal((12.34m, 5m, "7", rig.Device.UniqueNo), (result.TotalCash.Value, result.TotalSales.Value, result.DocumentNumber, result.SessionId));
+            }
+        }
+
+        [Fact]
+        public void ReportsGoOnWhenTheirStatusQueriesGoUnanswered()
+        {
+            using (var rig = new NovitusRig("NovitusCommandTimeout=200"))
+            {
+                rig.Run<CashRegisterResult>("open-session");
+                // The device answers neither status query made after each report.
+                rig.Device.AnswerNot("enq", "dle2");
+                rig.Run<CashRegisterResult>("x-report");
+                rig.Device.AnswerNot("enq", "dle2");
+                rig.Run<CashRegisterResult>("z-report");
+                Assert.Equal((1, false), (rig.Device.ResetCount, rig.Device.CashierLogged));
+            }
+        }
+
+        [Fact]
+        public void JobOnAClosedPortFailsInsteadOfFakingSuccess()
+        {
+            using (var rig = new NovitusRig())
+            {
+                rig.Host.Register.Stop();
+                Assert.Throws<InvalidOperationException>(() => rig.Run<string>("drawer"));
+            }
+        }
+
+        [Fact]
+        public void StopOfARegisterNeverStartedEnds()
+        {
+            using (var rig = new NovitusRig())
+            {
+                var register = rig.Host.Factory.Create(Guid.NewGuid(), (CashRegisterSettings)rig.Host.Register.GetDeviceInfo().Settings);
+                register.Stop();
+                Assert.Equal(State.FailDetected, register.GetDeviceInfo().State);
             }
         }
 

@@ -174,6 +174,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 			}
 		}
 
+		internal bool DataAvilble()
+		{
+			return this.Connected && this.netStream != null && this.netStream.DataAvailable;
+		}
+
 		internal byte[] ReadByteData(int timeout)
 		{
 			try
@@ -198,9 +203,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 						}
 						memoryStream.Write(buffer, 0, bytesRead);
 
-						//Checking if the end of the packet was received
+						//Checking if the end of the packet was received (in all bytes read so far,
+						//as the end tag may be split across two reads)
 						if ((EncodingWindows1250
-							.GetString(buffer, 0, bytesRead))
+							.GetString(memoryStream.GetBuffer(), 0, (int)memoryStream.Length))
 							.Contains("</packet>"))
 						{
 							return memoryStream.ToArray();

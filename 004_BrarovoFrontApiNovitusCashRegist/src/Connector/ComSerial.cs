@@ -8,7 +8,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
 	/// <summary>
 	/// Serial (RS-232) driver of PortInterface, the counterpart of ComEthernet: the same
-	/// windows-1250 text and the same end of a reply (a read chunk containing "&lt;/packet&gt;").
+	/// windows-1250 text and the same end of a reply (the bytes read so far containing "&lt;/packet&gt;").
 	/// </summary>
 	internal class ComSerial
 	{
@@ -62,7 +62,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 		}
 
 		/// <summary>
-		/// Reads until a chunk contains "&lt;/packet&gt;"; a timeout gives an empty array.
+		/// Reads until the bytes read so far contain "&lt;/packet&gt;"; a timeout gives an empty array.
 		/// </summary>
 		internal byte[] ReadByteData(int timeout)
 		{
@@ -80,7 +80,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 							break;
 						}
 						memoryStream.Write(buffer, 0, bytesRead);
-						if (EncodingWindows1250.GetString(buffer, 0, bytesRead).Contains("</packet>"))
+						if (EncodingWindows1250.GetString(memoryStream.GetBuffer(), 0, (int)memoryStream.Length).Contains("</packet>"))
 						{
 							return memoryStream.ToArray();
 						}

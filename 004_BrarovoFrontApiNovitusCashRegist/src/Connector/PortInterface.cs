@@ -140,7 +140,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
                         throw new ArgumentNullException();
                     }
 
-                    _ethport.WriteData(str);
+                    // The network driver reports a failed write by its result, not by an exception.
+                    if (!_ethport.WriteData(str))
+                    {
+                        throw new InvalidOperationException("Port Write Error");
+                    }
                     break;
 
             }
@@ -154,7 +158,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
         public bool DataAvailble()
         {
-            return _serialport.DataAvilble();
+            return CurrentConnectorType == ConnectorTypeEnum.Ethernet ? _ethport.DataAvilble() : _serialport.DataAvilble();
         }
 
         /// <summary>

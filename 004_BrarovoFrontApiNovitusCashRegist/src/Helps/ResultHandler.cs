@@ -144,7 +144,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
             var result = novitus.GetDeviceDLE2();
             // Waiting for user action shows a popup and then aborts with DeviceException. Printing
             // in progress only shows a popup and returns.
-            if (result.XmlDLE2Data.Waiting_user_action == "yes")
+            if (result?.XmlDLE2Data.Waiting_user_action == "yes")
             {
                 Log.InfoFormat($"{filename} :: Error : waiting for user action!");
 
@@ -155,7 +155,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
                 throw new DeviceException("Waiting for user action! Please check for error on printer!");
             }
 
-            if (result.XmlDLE2Data.Is_printing == "yes")
+            if (result?.XmlDLE2Data.Is_printing == "yes")
             {
                 Log.InfoFormat($"{filename} :: In Action : is Printing");
                 viewManager.ShowOkPopup("Please wait until the printing is completed", "Printing completed ?");

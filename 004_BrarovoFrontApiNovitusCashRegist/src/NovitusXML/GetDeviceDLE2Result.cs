@@ -11,10 +11,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML
     public class GetDeviceDLE2Result : CommandResultBase
     {
         /// <summary>
-        /// Bound to an element named dle. The property stays null when the reply has no such
-        /// element.
+        /// Bound to an element named dle2, as the request. The property stays null when the reply
+        /// has no such element.
         /// </summary>
-        [XmlElement(ElementName = "dle")]
+        [XmlElement(ElementName = "dle2")]
         public DLE2Response XmlDLE2Data
         {
             get;
