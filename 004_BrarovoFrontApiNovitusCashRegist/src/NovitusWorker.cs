@@ -634,7 +634,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                 {
                     request = request.Replace(" />", "></control>");
                 }
-                else if (request.Contains("<receipt action = \"begin\""))
+                else if (request.Contains("<receipt action=\"begin\""))
                 {
                     request = request.Replace(" />", "></receipt>");
                 }
@@ -754,11 +754,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
             return;
         }
 		/// <summary>
-		/// Decoded as ASCII, so every byte above 0x7F becomes '?'. A null array throws.
+		/// Decoded with the Windows-1250 code page, as requests are encoded. A null array throws.
 		/// </summary>
 		public string ConvertByteArrayToString(byte[] sbVal)
 		{
-            ASCIIEncoding enc = new ASCIIEncoding();
+            Encoding enc = Encoding.GetEncoding(1250);
             var convert = enc.GetString(sbVal.ToArray());
             return convert;
 		}

@@ -81,7 +81,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
                 case ConnectorTypeEnum.Ethernet:
 
-                    if (openParams == null || openParams.Length < 2)
+                    // Needs five positional parameters, as index 4 is read below.
+                    if (openParams == null || openParams.Length < 5)
                     {
                         throw new ArgumentNullException();
                     }
