@@ -81,7 +81,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
                 case ConnectorTypeEnum.Ethernet:
 
-                    if (openParams == null || openParams.Length < 2)
+                    // Needs five positional parameters, as index 4 is read below.
+                    if (openParams == null || openParams.Length < 5)
                     {
                         throw new ArgumentNullException();
                     }
@@ -140,7 +141,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
                         throw new ArgumentNullException();
                     }
 
-                    _ethport.WriteData(str);
+                    // The network driver reports a failed write by its result, not by an exception.
+                    if (!_ethport.WriteData(str))
+                    {
+                        throw new InvalidOperationException("Port Write Error");
+                    }
                     break;
 
             }
@@ -154,7 +159,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
         public bool DataAvailble()
         {
-            return _serialport.DataAvilble();
+            return CurrentConnectorType == ConnectorTypeEnum.Ethernet ? _ethport.DataAvilble() : _serialport.DataAvilble();
         }
 
         /// <summary>
