@@ -170,10 +170,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
 
             // The serial number is read little-endian from indexes 31–34, so bytes 03 02 01 00 give
             // 0x00010203 = 66051.
-            SerialNumber = data[offset] |
-                           (uint)data[offset + 1] << 8 |
-                           (uint)data[offset + 2] << 16 |
-                           (uint)data[offset + 3] << 24;
+            SerialNumber = BitConverter.ToUInt32(data, offset);
             offset += 4;
 
             // Index 35 is skipped and not exposed.

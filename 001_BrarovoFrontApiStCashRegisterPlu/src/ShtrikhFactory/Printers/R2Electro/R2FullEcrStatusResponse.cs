@@ -89,7 +89,7 @@ internal class R2FullEcrStatusResponse : ShortEcrStatusResponse, IFullEcrStatusR
         index += 3;
 
         // The serial number is little-endian like the other multi-byte fields.
-        SerialNumber = data[index] | (uint)data[index + 1] << 8 | (uint)data[index + 2] << 16 | (uint)data[index + 3] << 24;
+        SerialNumber = BitConverter.ToUInt32(data, index);
         index += 4;
 
         // Skips one byte that is not stored.
