@@ -415,7 +415,7 @@ namespace CircularBuffers
             if (count == 0) return 0;
 
             // Position in the source buffer to copy from.
-            int sink = (buffer.Start + offset) % buffer.Capacity;
+            int sourceIndex = (buffer.Start + offset) % buffer.Capacity;
 
             // However much remains.
             int remaining = Math.Min(Free, count);
@@ -424,10 +424,10 @@ namespace CircularBuffers
             // Copy in contiguous blocks until done.
             while (remaining > 0)
             {
-                // Length of the source's contiguous run from sink. With source capacity 8, sink 6
-                // and remaining 5, only 2 elements (indexes 6 and 7) can be taken before the
-                // source wraps to 0.
-                int bufferAvailable = sink + remaining >= buffer.Capacity ? buffer.Capacity - sink : remaining;
+                // Length of the source's contiguous run from sourceIndex. With source capacity 8,
+                // sourceIndex 6 and remaining 5, only 2 elements (indexes 6 and 7) can be taken
+                // before the source wraps to 0.
+                int bufferAvailable = sourceIndex + remaining >= buffer.Capacity ? buffer.Capacity - sourceIndex : remaining;
                 // The run is also limited by this buffer's free run at End. ContiguousTail is
                 // re-read each pass because Commit moves End.
                 int copyLength = Math.Min(remaining, ContiguousTail);
@@ -435,12 +435,12 @@ namespace CircularBuffers
                 // How much data that is both available and can fit in the target buffer?
                 copyLength = Math.Min(copyLength, bufferAvailable);
 
-                Array.Copy(buffer.Storage, sink, m_Array, End, copyLength);
+                Array.Copy(buffer.Storage, sourceIndex, m_Array, End, copyLength);
                 Commit(copyLength);
                 remaining -= copyLength;
                 // Advance through the source storage, wrapping at its capacity. The source's own
                 // Start and Count are never changed.
-                sink = (sink + copyLength) % buffer.Capacity;
+                sourceIndex = (sourceIndex + copyLength) % buffer.Capacity;
             }
 
             // The loop only ends when remaining reaches 0. Each pass copies at least one element,
@@ -473,7 +473,7 @@ namespace CircularBuffers
         public T Dequeue()
         {
             if (m_Length == 0)
-                throw new System.InvalidOperationException("Circular Buffer is empty");
+                throw new InvalidOperationException("Circular Buffer is empty");
 
             // Read the value before Skip advances Start past it.
             var value = m_Array[m_Start];
@@ -488,8 +488,7 @@ namespace CircularBuffers
         /// <returns>The number of elements copied and consumed.</returns>
         public int Read(T[] array)
         {
-            int read;
-            read = ReadInto(array);
+            int read = ReadInto(array);
             // Copy first, then consume exactly what was copied. Read consumes no more than
             // ReadInto returned.
             Skip(read);
@@ -525,8 +524,7 @@ namespace CircularBuffers
         {
             if (array == null) throw new ArgumentNullException("array");
 
-            int read = ReadIntoRange(array, 0, array.Length);
-            return read;
+            return ReadIntoRange(array, 0, array.Length);
         }
 
         /// <summary>
