@@ -11,10 +11,10 @@ namespace Timers
         private Stopwatch stopwatch;
         private int budget;
 
-        public BudgetTimer(int d)
+        public BudgetTimer(int milliseconds)
         {
             stopwatch = new Stopwatch();
-            SetBudget(d);
+            SetBudget(milliseconds);
         }
 
         public int GetBudget()
@@ -22,19 +22,19 @@ namespace Timers
             return budget;
         }
 
-        public void SetBudget(int d)
+        public void SetBudget(int milliseconds)
         {
             stopwatch.Reset();
-            if (d < 0)
+            if (milliseconds < 0)
             {
                 budget = -1;
             }
             else
             {
-                budget = d;
+                budget = milliseconds;
                 // A zero budget leaves the stopwatch reset and stopped, so elapsed stays 0 and
                 // RemainingTime returns 0 at once.
-                if (d > 0)
+                if (milliseconds > 0)
                 {
                     stopwatch.Start();
                 }
@@ -43,20 +43,18 @@ namespace Timers
 
         public int RemainingTime()
         {
-            bool unlimited = budget < 0;
-            if (unlimited)
+            if (budget < 0)
             {
                 return -1;
             }
             long elapsed = stopwatch.ElapsedMilliseconds;
-            bool expired = elapsed >= budget;
-            if (expired)
+            if (elapsed >= budget)
             {
                 return 0;
             }
             // Elapsed is below the budget here, so the result fits in an int. For example, budget
             // 500 and elapsed 120 gives 380.
-            return (int)((long)budget - elapsed);
+            return (int)(budget - elapsed);
         }
 
         public bool IsExpired()
@@ -68,8 +66,7 @@ namespace Timers
         {
             // Only a positive budget restarts the stopwatch. Unlimited or zero budgets keep their
             // state.
-            bool running = budget > 0;
-            if (running)
+            if (budget > 0)
             {
                 stopwatch.Reset();
                 stopwatch.Start();
