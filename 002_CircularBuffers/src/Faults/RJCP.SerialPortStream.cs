@@ -32,7 +32,7 @@ namespace Faults
     }
 }
 
-namespace kherAVMiDt63ZuBMplug
+namespace Logging
 {
     using System.Diagnostics;
     using System.Threading;
@@ -52,14 +52,12 @@ namespace kherAVMiDt63ZuBMplug
 
         public static void Open()
         {
-            object syncObject;
             bool lockTaken = false;
             // Monitor.Enter with lockTaken makes the finally release the lock only if it was
             // actually acquired, even when Enter throws.
             try
             {
-                syncObject = syncRoot;
-                Monitor.Enter(syncObject, ref lockTaken);
+                Monitor.Enter(syncRoot, ref lockTaken);
                 openCount++;
                 // The sources are created only on the 0-to-1 transition. For example, with three
                 // Opens and then two Closes, the count is 1 and the same two sources remain.
@@ -80,33 +78,27 @@ namespace kherAVMiDt63ZuBMplug
 
         public static void Close()
         {
-            object syncObject;
             bool lockTaken = false;
-            bool isLast, hasReadTo, hasPort;
             // Every Close must pair with an earlier Open. An unmatched Close drives the count
             // below zero, and then the next Open no longer sees 1 and never creates the sources.
             try
             {
-                syncObject = syncRoot;
-                Monitor.Enter(syncObject, ref lockTaken);
+                Monitor.Enter(syncRoot, ref lockTaken);
                 openCount--;
-                isLast = openCount == 0;
                 // Only the last user tears the sources down. Earlier callers just decrement, so
                 // sources that other users still hold stay alive.
-                if (isLast)
+                if (openCount == 0)
                 {
                     // Both sources are released and nulled under the lock, so a concurrent Open
                     // that raises the count back to 1 recreates fresh instances rather than
                     // reusing disposed ones.
-                    hasReadTo = readToSource != null;
-                    if (hasReadTo)
+                    if (readToSource != null)
                     {
                         readToSource.Dispose();
                         readToSource = null;
                     }
 
-                    hasPort = portSource != null;
-                    if (hasPort)
+                    if (portSource != null)
                     {
                         portSource.Dispose();
                         portSource = null;
@@ -128,12 +120,12 @@ namespace kherAVMiDt63ZuBMplug
         /// </summary>
         public static TraceSource PortTrace()
         {
-            return portSource.UhrM4vWV29u();
+            return portSource.GetTraceSource();
         }
 
         public static bool PortShouldTrace(TraceEventType eventType)
         {
-            return portSource.edXM4M2Wv30(eventType);
+            return portSource.ShouldTrace(eventType);
         }
 
         /// <summary>
@@ -142,12 +134,12 @@ namespace kherAVMiDt63ZuBMplug
         /// </summary>
         public static TraceSource ReadTrace()
         {
-            return readToSource.UhrM4vWV29u();
+            return readToSource.GetTraceSource();
         }
 
         public static bool ReadShouldTrace(TraceEventType eventType)
         {
-            return readToSource.edXM4M2Wv30(eventType);
+            return readToSource.ShouldTrace(eventType);
         }
 
         /// <summary>
@@ -203,17 +195,17 @@ namespace EventPayloads
     }
 }
 
-namespace Aivr6DMxF7OoVcaOmng1
+namespace EventPayloads
 {
     using System;
     using yoegZQMfAFAKc0L1Bmnn;
 
-    internal class tjBisIMxd1FNbtEstwtE : EventArgs
+    internal class StatusEventArgs : EventArgs
     {
         private Tracing.TraceStateInfo status;
-        internal static tjBisIMxd1FNbtEstwtE cachedInstance;
+        internal static StatusEventArgs cachedInstance;
 
-        public tjBisIMxd1FNbtEstwtE(Tracing.TraceStateInfo status)
+        public StatusEventArgs(Tracing.TraceStateInfo status)
         {
             this.status = status;
         }
@@ -228,7 +220,7 @@ namespace Aivr6DMxF7OoVcaOmng1
             return cachedInstance == null;
         }
 
-        internal static tjBisIMxd1FNbtEstwtE GetCachedInstance()
+        internal static StatusEventArgs GetCachedInstance()
         {
             return cachedInstance;
         }
