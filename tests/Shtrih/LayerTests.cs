@@ -134,7 +134,7 @@ namespace Brarovo.Plugins.Tests.Shtrih
         private sealed class ErrorTexts : ILLevel
         {
             public readonly List<byte[]> Asked = new List<byte[]>();
-            public bool _trace { get; set; }
+            public bool Trace { get; set; }
             public byte[] Execute(byte[] data)
             {
                 Asked.Add(data);

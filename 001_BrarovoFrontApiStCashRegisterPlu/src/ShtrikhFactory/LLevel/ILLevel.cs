@@ -8,7 +8,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
     /// </summary>
     interface ILLevel : IDisposable
     {
-        bool _trace { get; set; }
+        bool Trace { get; set; }
         /// <summary>
         /// Takes a framed command and returns the raw reply bytes.
         /// </summary>

@@ -18,8 +18,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
         private Stream _stream;
         private bool _disposed;
 
-        public bool _trace { get; set; }
-        public void SetTrace(bool trace) => _trace = trace;
+        public bool Trace { get; set; }
+        public void SetTrace(bool trace) => Trace = trace;
 
 
         public void SetCommunication(string[] args)
@@ -51,7 +51,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                         // may have replaced or cleared it.
                         _stream = _client.GetStream();
                         ApplyStreamTimeouts(_stream);
-                        return CommandExecution(_stream, _trace, data);
+                        return CommandExecution(_stream, Trace, data);
                     }
                     catch (Exception) when (attempt < 1)
                     {
@@ -72,7 +72,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 
         private void Reconnect()
         {
-            if (_trace)
+            if (Trace)
                 PluginContext.Log.Info($"Reconnect :: Установка соединения {_address}:{_port}");
 
             try
@@ -99,7 +99,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                 }
                 _client.EndConnect(ar);
 
-                if (_trace)
+                if (Trace)
                     PluginContext.Log.Info("Reconnect :: Соединение установлено");
 
                 _stream = _client.GetStream();

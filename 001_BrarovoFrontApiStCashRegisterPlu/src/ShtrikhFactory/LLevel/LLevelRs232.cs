@@ -18,7 +18,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 
         private bool _disposed;
 
-        public bool _trace { get; set; }
+        public bool Trace { get; set; }
 
         public bool Opened => _serialPort?.IsOpen ?? false;
 
@@ -35,7 +35,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                     {
                         if (!Opened)
                             ReopenPort();
-                        return CommandExecution(_serialPort, _trace, data);
+                        return CommandExecution(_serialPort, Trace, data);
                     }
                     catch (Exception) when (attempt < 1)
                     {
@@ -115,7 +115,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
             OpenPort();
         }
 
-        public void SetTrace(bool trace) => _trace = trace;
+        public void SetTrace(bool trace) => Trace = trace;
 
         private void ClosePort()
         {
