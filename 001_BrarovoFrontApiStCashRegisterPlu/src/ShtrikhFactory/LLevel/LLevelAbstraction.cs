@@ -56,7 +56,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                             // Short timeout so the drain loop ends quickly; the drain normally
                             // ends by a read timeout (TimeoutException, or IOException on a
                             // socket), which ends the drain and the pending reply is acknowledged.
-                            stream.ReadTimeout = 500;
+                            stream.ReadTimeout = LLevelTimeouts.DrainByteReadMs;
                             try { while (stream.ReadByte() != -1) { } }
                             catch (TimeoutException) { }
                             catch (IOException) { }
@@ -128,7 +128,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
         private byte[] ReadResponse(Stream stream, bool trace)
         {
             // NAK and ACK each take one of the four reads; only STX returns a reply.
-            for (int readAttempt = 0; readAttempt < 4; readAttempt++)
+            for (int readAttempt = 0; readAttempt < LLevelTimeouts.MaxNakHandshakeCycles; readAttempt++)
             {
                 if (!stream.CanRead)
                     throw new Exception("Поток не доступен для чтения.");

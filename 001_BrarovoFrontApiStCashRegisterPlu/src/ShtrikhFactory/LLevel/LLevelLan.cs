@@ -66,8 +66,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 
         private static void ApplyStreamTimeouts(Stream stream)
         {
-            stream.ReadTimeout = 15000;
-            stream.WriteTimeout = 8000;
+            stream.ReadTimeout = LLevelTimeouts.StreamReadMs;
+            stream.WriteTimeout = LLevelTimeouts.StreamWriteMs;
         }
 
         private void Reconnect()
@@ -80,22 +80,21 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                 ClosePort();
 
                 _client = new TcpClient { NoDelay = true };
-                _client.ReceiveTimeout = 15000;
-                _client.SendTimeout = 8000;
+                _client.ReceiveTimeout = LLevelTimeouts.StreamReadMs;
+                _client.SendTimeout = LLevelTimeouts.StreamWriteMs;
 
                 // Асинхронное подключение с ограниченным окном ожидания вместо
                 // длительного ожидания синхронного TcpClient.Connect.
-                const int connectTimeoutMs = 4000;
                 // The connect wait is limited to 4 seconds; on timeout the client is dropped and a
                 // TimeoutException is raised.
                 var ar = _client.BeginConnect(_address, _port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(connectTimeoutMs))
+                if (!ar.AsyncWaitHandle.WaitOne(LLevelTimeouts.TcpConnectMs))
                 {
                     try { _client.Close(); } catch { /* игнорируем */ }
                     _client = null;
                     throw new TimeoutException(
                         $"Таймаут подключения к {_address}:{_port} " +
-                        $"({connectTimeoutMs} мс)");
+                        $"({LLevelTimeouts.TcpConnectMs} мс)");
                 }
                 _client.EndConnect(ar);
 

@@ -87,8 +87,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                 PluginContext.Log.Info($"OpenPort :: Установка соединения {_port} {_baudrate}");
                 _serialPort = new SerialPortStream(_port, _baudrate)
                 {
-                    WriteTimeout = 8000,
-                    ReadTimeout = 15000,
+                    WriteTimeout = LLevelTimeouts.StreamWriteMs,
+                    ReadTimeout = LLevelTimeouts.StreamReadMs,
                     Handshake = Handshake.None,
                     Parity = Parity.None,
                     DataBits = 8,
