@@ -7,6 +7,7 @@ using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Exceptions;
 using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses;
 using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses.Enums;
+using Brarovo.Front.Api.StCashRegisterPlugin.LLevel;
 using Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel;
 
 namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory
@@ -127,7 +128,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory
             int offset = 0;
 
             // STX
-            package[offset++] = 0x02;
+            package[offset++] = (byte)StLControlCharacters.STX;
 
             // Длина: число байт, следующих за этим полем и предшествующих LRC
             // [команда][пароль?][доп. данные?]
@@ -152,7 +153,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory
             }
 
             // LRC: исключение STX (индекс 0), начиная с длины (индекс 1)
-            var lrc = CalculateLrc(package, 1, (int)lengthPackage + 1 /* длина */);
+            var lrc = CalculateLrc(package, 1, lengthPackage + 1 /* длина */);
             package[offset] = lrc;
 
             if (trace) PluginContext.Log.Info($"CreateCommand :: Создан запрос '{enumCommand}'");
