@@ -21,12 +21,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
             // Quantity is scaled by 1000 to keep three decimals. For price 123.45 and amount 1.5,
             // the values are 12345 and 1500. The total is 12345 * 1500 / 1000 = 18517, since
             // integer division drops the half kopeck.
-            long amountInHundredths = (long)Math.Round(amount * 1000);
+            long amountInThousandths = (long)Math.Round(amount * 1000);
             // Math.Round uses banker's rounding here, so 0.125 rubles becomes 12 kopecks.
             long paidSumInCents = (long)Math.Round(paidSum * 100);
 
             // Полная стоимость (в копейках)
-            long totalInCents = (priceInCents * amountInHundredths) / 1000;
+            long totalInCents = (priceInCents * amountInThousandths) / 1000;
 
             // Разница между оплаченной суммой и полной стоимостью
             long moneyDifference = paidSumInCents - totalInCents;
