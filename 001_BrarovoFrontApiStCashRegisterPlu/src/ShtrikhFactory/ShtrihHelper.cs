@@ -313,13 +313,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory
             return (byte)flags;
         }
 
-        public static (byte lowBits, byte highBits) GetLowAndHighBytes(byte bt)
+        public static (byte highBits, byte lowBits) GetHighAndLowBits(byte bt)
         {
             byte highBits = (byte)((bt >> 4) & 0x0F); //старшие 4 бита
             byte lowBits = (byte)(bt & 0x0F); //младшие 4 бита
 
-            // The tuple element names are swapped: lowBits carries the high nibble. Callers rely
-            // on this order; 0x3A gives lowBits=3, highBits=0xA.
+            // The high nibble comes first; 0x3A gives highBits=3, lowBits=0xA.
             return (highBits, lowBits);
         }
 

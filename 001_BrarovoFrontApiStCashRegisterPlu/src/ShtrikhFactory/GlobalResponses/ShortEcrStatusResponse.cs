@@ -40,7 +40,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
             ErrorCode = data[i];
             OperatorNumber = data[i + 1];
             Flags = (EnumKkmFlags)Extensions.ConvertToUshort(data, i + 2);
-            var (modeHigh, mode) = ShtrihHelper.GetLowAndHighBytes(data[i + 4]);
+            var (modeHigh, mode) = ShtrihHelper.GetHighAndLowBits(data[i + 4]);
             Mode = (EnumKktMode)mode;
             ModeHigh = modeHigh;
             SubMode = (EnumKktSubMode)data[i + 5];

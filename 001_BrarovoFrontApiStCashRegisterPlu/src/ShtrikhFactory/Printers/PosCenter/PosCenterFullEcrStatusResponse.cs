@@ -139,7 +139,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
 
             // Both values come from the single byte at index 15, and only one byte is consumed for
             // them.
-            var (modeHigh, mode) = ShtrihHelper.GetLowAndHighBytes(data[offset]);
+            var (modeHigh, mode) = ShtrihHelper.GetHighAndLowBits(data[offset]);
 
             Mode = (EnumKktMode) mode;
             ModeHigh = modeHigh;

@@ -57,13 +57,12 @@ internal class R2FullEcrStatusResponse : ShortEcrStatusResponse, IFullEcrStatusR
         Flags = (EnumKkmFlags)Extensions.ConvertToUshort(data, index);
         index += 2;
 
-        // The high nibble is the mode and the low nibble is ModeHigh; the helper returns them in
-        // reversed name order.
-        var res = ShtrihHelper.GetLowAndHighBytes(data[index]);
+        // The low nibble is the mode and the high nibble is ModeHigh.
+        var res = ShtrihHelper.GetHighAndLowBits(data[index]);
         var modeByteLow = res.lowBits;
         var modeByteHigh = res.highBits;
-        Mode = (EnumKktMode)modeByteHigh;
-        ModeHigh = modeByteLow;
+        Mode = (EnumKktMode)modeByteLow;
+        ModeHigh = modeByteHigh;
 
         index += 1;
 
