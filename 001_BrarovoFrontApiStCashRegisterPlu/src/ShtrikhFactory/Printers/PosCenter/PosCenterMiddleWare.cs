@@ -302,16 +302,16 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             if (_trace)
                 PluginContext.Log.Info($"FF67h AddMarkingCode :: Длина КМ = {markingCode?.Length ?? 0}, Код маркировки = \"{(markingCode?.Length > 30 ? markingCode.Substring(0, 30) + "..." : markingCode)}\" Признак ОСУ = {osuExist}");
 
-            var response = new List<byte> { (byte)markingCode.Length };
-            response.AddRange(markingCode.ConvertToCp1251());
+            var command = new List<byte> { (byte)markingCode.Length };
+            command.AddRange(markingCode.ConvertToCp1251());
             if (osuExist)
             {
-                response.Add(0xFF);
+                command.Add(0xFF);
             }
 
-            var result = _llevel.Execute(ShtrihHelper.CreateCommand(
-                EnumGlobalCommand.AddMarkingCode, _password, response.ToArray(), _trace));
-            ShtrihHelper.ProcessResponse(_llevel, result, EnumGlobalCommand.AddMarkingCode, _trace);
+            var response = _llevel.Execute(ShtrihHelper.CreateCommand(
+                EnumGlobalCommand.AddMarkingCode, _password, command.ToArray(), _trace));
+            ShtrihHelper.ProcessResponse(_llevel, response, EnumGlobalCommand.AddMarkingCode, _trace);
         }
 
         /// <summary>
@@ -329,8 +329,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             if (_trace)
                 PluginContext.Log.Info($"{(free ? "FF0Ch" : "FF4Dh")} AddTlv :: Тег = {tag} (0x{tag:X4}), Значение = {(input is byte[] b ? BitConverter.ToString(b) : input)}");
 
-            var response = new List<byte>();
-            response.AddRange(BitConverter.GetBytes(tag));
+            var buffer = new List<byte>();
+            buffer.AddRange(BitConverter.GetBytes(tag));
 
             // конвертируем объект
             byte[] req;
@@ -369,15 +369,15 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             if (req.Length > 250)
                 throw new ArgumentException("Значение TLV превышает допустимое значение (макс. 250 bytes)");
 
-            response.AddRange(BitConverter.GetBytes((ushort)req.Length));
-            response.AddRange(req);
+            buffer.AddRange(BitConverter.GetBytes((ushort)req.Length));
+            buffer.AddRange(req);
 
             // The free flag picks AddFreeTlv (FF0Ch) in place of AddTlv (FF4Dh). The payload is the
             // same for both.
             var command = free ? EnumGlobalCommand.AddFreeTlv : EnumGlobalCommand.AddTlv;
-            var res = _llevel.Execute(ShtrihHelper.CreateCommand(
-                command, _password, response.ToArray(), _trace));
-            ShtrihHelper.ProcessResponse(_llevel, res, command, _trace);
+            var response = _llevel.Execute(ShtrihHelper.CreateCommand(
+                command, _password, buffer.ToArray(), _trace));
+            ShtrihHelper.ProcessResponse(_llevel, response, command, _trace);
         }
 
         public void OperationV2(int checkType, decimal amount, decimal price, int tax, int paymentItemSign, byte[] name, int section, int paymentTypeSign)
