@@ -88,15 +88,15 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.GlobalResponses
 
                 i+=4;
 
-                var tmpBytes = new List<byte>();
+                var value = new List<byte>();
                 for (var j = i; j < i + LENGTH; j++)
                 {                    
-                    tmpBytes.Add(_tlvList[j]);
+                    value.Add(_tlvList[j]);
                 }
                 i+=LENGTH;
 
                 // A repeated tag overwrites the earlier value.
-                TlvList[TAG] = tmpBytes.ToArray();
+                TlvList[TAG] = value.ToArray();
             }
 
             // The total length is checked only after parsing. Example: AdditionalParametersLength
