@@ -14,7 +14,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
         private readonly ILLevel _llevel;
         private readonly bool _trace;
         private readonly int _password;
-        private readonly byte _kktDeviceDeviceModel;
+        private readonly byte _deviceModel;
         private readonly DeviceCapabilities _capabilities;
 
         private static Dictionary<int, byte> TaxMap => new Dictionary<int, byte>
@@ -31,12 +31,12 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.PosCent
             { 10, 136 },
         };
 
-        public PosCenterMiddleWare(ILLevel llevel, int password, byte kktDeviceDeviceModel, bool trace, DeviceCapabilities capabilities = null)
+        public PosCenterMiddleWare(ILLevel llevel, int password, byte deviceModel, bool trace, DeviceCapabilities capabilities = null)
         {
             _llevel = llevel;
             _password = password;
             _trace = trace;
-            _kktDeviceDeviceModel = kktDeviceDeviceModel;
+            _deviceModel = deviceModel;
             _capabilities = capabilities ?? DeviceCapabilities.Unknown;
         }
 

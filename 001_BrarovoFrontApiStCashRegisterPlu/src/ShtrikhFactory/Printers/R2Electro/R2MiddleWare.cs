@@ -19,7 +19,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.R2Elect
         private readonly ILLevel _llevel;
         private readonly bool _trace;
         private readonly int _password;
-        private readonly byte _kktDeviceDeviceModel;
+        private readonly byte _deviceModel;
         private readonly DeviceCapabilities _capabilities;
 
         /// <summary>
@@ -42,13 +42,13 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.Printers.R2Elect
             {10, 136}
         };
 
-        public R2MiddleWare(ILLevel llevel, int password, byte kktDeviceDeviceModel, bool trace,
+        public R2MiddleWare(ILLevel llevel, int password, byte deviceModel, bool trace,
             DeviceCapabilities capabilities = null)
         {
             _llevel = llevel;
             _password = password;
             _trace = trace;
-            _kktDeviceDeviceModel = kktDeviceDeviceModel;
+            _deviceModel = deviceModel;
             // A null capabilities argument falls back to DeviceCapabilities.Unknown, so the field
             // is never null.
             _capabilities = capabilities ?? DeviceCapabilities.Unknown;
