@@ -15,7 +15,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
 	{
         private readonly StCashRegisterFactory _cashRegisterFactory;
 
-        private readonly CompositeDisposable _subscribtions = new CompositeDisposable();
+        private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
 
 		public EntryPoint()
 		{
@@ -32,7 +32,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
                 _cashRegisterFactory = new StCashRegisterFactory();
 
                 // The registration handle is kept so that disposing the plug-in disposes it.
-                _subscribtions.Add(PluginContext.Operations.RegisterCashRegisterFactory(_cashRegisterFactory));
+                _subscriptions.Add(PluginContext.Operations.RegisterCashRegisterFactory(_cashRegisterFactory));
 			}
 			catch (LicenseRestrictionException ex)
 			{
@@ -62,7 +62,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin
 
         public void Dispose()
         {
-            _subscribtions?.Dispose();
+            _subscriptions?.Dispose();
         }
 
         #endregion
