@@ -18,8 +18,8 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
         private Stream _stream;
         private bool _disposed;
 
-        public bool _trace { get; set; }
-        public void SetTrace(bool trace) => _trace = trace;
+        public bool Trace { get; set; }
+        public void SetTrace(bool trace) => Trace = trace;
 
 
         public void SetCommunication(string[] args)
@@ -51,7 +51,7 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                         // may have replaced or cleared it.
                         _stream = _client.GetStream();
                         ApplyStreamTimeouts(_stream);
-                        return CommandExecution(_stream, _trace, data);
+                        return CommandExecution(_stream, Trace, data);
                     }
                     catch (Exception) when (attempt < 1)
                     {
@@ -66,13 +66,13 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
 
         private static void ApplyStreamTimeouts(Stream stream)
         {
-            stream.ReadTimeout = 15000;
-            stream.WriteTimeout = 8000;
+            stream.ReadTimeout = LLevelTimeouts.StreamReadMs;
+            stream.WriteTimeout = LLevelTimeouts.StreamWriteMs;
         }
 
         private void Reconnect()
         {
-            if (_trace)
+            if (Trace)
                 PluginContext.Log.Info($"Reconnect :: Установка соединения {_address}:{_port}");
 
             try
@@ -80,26 +80,25 @@ namespace Brarovo.Front.Api.StCashRegisterPlugin.ShtrikhFactory.LLevel
                 ClosePort();
 
                 _client = new TcpClient { NoDelay = true };
-                _client.ReceiveTimeout = 15000;
-                _client.SendTimeout = 8000;
+                _client.ReceiveTimeout = LLevelTimeouts.StreamReadMs;
+                _client.SendTimeout = LLevelTimeouts.StreamWriteMs;
 
                 // Асинхронное подключение с ограниченным окном ожидания вместо
                 // длительного ожидания синхронного TcpClient.Connect.
-                const int connectTimeoutMs = 4000;
                 // The connect wait is limited to 4 seconds; on timeout the client is dropped and a
                 // TimeoutException is raised.
                 var ar = _client.BeginConnect(_address, _port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(connectTimeoutMs))
+                if (!ar.AsyncWaitHandle.WaitOne(LLevelTimeouts.TcpConnectMs))
                 {
                     try { _client.Close(); } catch { /* игнорируем */ }
                     _client = null;
                     throw new TimeoutException(
                         $"Таймаут подключения к {_address}:{_port} " +
-                        $"({connectTimeoutMs} мс)");
+                        $"({LLevelTimeouts.TcpConnectMs} мс)");
                 }
                 _client.EndConnect(ar);
 
-                if (_trace)
+                if (Trace)
                     PluginContext.Log.Info("Reconnect :: Соединение установлено");
 
                 _stream = _client.GetStream();
