@@ -27,7 +27,6 @@ using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Receipt;
 using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ReceiptCancel;
 using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.Report;
 using System.Collections.Generic;
-using System.Linq;
 using static Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.ErrorMode;
 using PaymentType = Brarovo.Front.Api.NovitusCashRegisterPlugin.NovitusXML.PaymentType;
 
@@ -43,8 +42,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 	{
 		private PortInterface _port = new PortInterface();
 		private SerialPortParams rs232Params;
-		private string StrPort;
-		private int StrBaudRate;
+		private string portName;
+		private int baudRate;
 
 		public static int comPortTimeout { get; set; }
 		public object[]										  ComunicationParams { private get; set; }
@@ -56,8 +55,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 		public NovitusWorker(ConnectorTypeEnum connectorType, string ComPort, int BaudRate)
 		{
 			CurrentConnectorType = connectorType;
-			StrPort = ComPort;
-			StrBaudRate = BaudRate;
+			portName = ComPort;
+			baudRate = BaudRate;
 
 			PluginContext.Log.Info(String.Format("NovitusWorker :: Printer configured {0} {1}", ComPort, BaudRate));
 		}
@@ -69,11 +68,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 			// Each call to Start builds these settings again.
 			rs232Params = new SerialPortParams
 			{
-				BaudRate = StrBaudRate,
+				BaudRate = baudRate,
 				DataBits = 8,
 				HandshakeProp = RJCP.IO.Ports.Handshake.None,
 				Parity = RJCP.IO.Ports.Parity.None,
-				PortName = StrPort,
+				PortName = portName,
 				StopBits = RJCP.IO.Ports.StopBits.One,
 				Dtr = false,
 				Rts = false
@@ -571,18 +570,15 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 		/// <returns></returns>
 		public string crcCalc(string command)
         {
-            var error = string.Empty;
-
             // Text is encoded with the Windows-1250 code page before hashing. Every character of
             // command is hashed, including any leading '<'.
-            var convert = System.Text.Encoding.GetEncoding(1250).GetBytes(command);
+            var bytes = System.Text.Encoding.GetEncoding(1250).GetBytes(command);
             // Format "X8" pads to eight digits. For example, 0x1A2B3C4D gives "1a2b3c4d" and
             // 0x000ABCDE gives "000abcde". The result is always lowercase.
-            var convertToUTF = Crc32Algorithm.Compute(convert);
+            var crc32 = Crc32Algorithm.Compute(bytes);
 
             //convert bytes to hex value
-            string crc = convertToUTF.ToString("X" + 8).ToLower();
-            return crc;
+            return crc32.ToString("X8").ToLower();
         }
 
         public bool PortIsOpened => _port.PortIsOpened;
@@ -599,11 +595,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
             PluginContext.Log.StartMethod("TCommand is", command);
 
             const int errOutcomeDelay = 1000;
-            const int reuqestTries = 3;
+            const int requestTries = 3;
 			var requestControl = 0;
 
 			TResult result = null;
-			var error = string.Empty;
             var response = string.Empty;
 			var request = string.Empty;
 
@@ -657,7 +652,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
             }
 
             // poniżej trzy próby uzyskania poprawnej odpowiedzi od portu w trzech iteracjach z przerwami na x/1000 sekundy
-            while (requestControl < reuqestTries)
+            while (requestControl < requestTries)
             {
                 try
                 {
@@ -696,7 +691,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     CheckAndThrowProviderException(response);
                     // A reply that fails to deserialize counts as a failed try, just like a read
                     // error.
-                    result = Utils.DeserializeXml<TResult>(new TResult().Preformat(response.ToString()));
+                    result = Utils.DeserializeXml<TResult>(new TResult().Preformat(response));
                 }
                 catch (Exception ex)
                 {
@@ -756,11 +751,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 		/// <summary>
 		/// Decoded with the Windows-1250 code page, as requests are encoded. A null array throws.
 		/// </summary>
-		public string ConvertByteArrayToString(byte[] sbVal)
+		public string ConvertByteArrayToString(byte[] bytes)
 		{
             Encoding enc = Encoding.GetEncoding(1250);
-            var convert = enc.GetString(sbVal.ToArray());
-            return convert;
+            return enc.GetString(bytes);
 		}
 	}
 }
