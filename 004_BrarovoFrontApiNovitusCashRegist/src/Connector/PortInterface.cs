@@ -253,9 +253,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
         private byte[] GetSubArray(byte[] inputArray, int startIndex, int length)
         {
             // Skip and Take clamp to the array bounds. For example, [1,2,3,4] with start 1 and
-            // length 5 gives [2,3,4], and a start past the end gives an empty array. Clone copies
-            // the already new array once more.
-            return inputArray.Skip(startIndex).Take(length).ToArray().Clone() as byte[];
+            // length 5 gives [2,3,4], and a start past the end gives an empty array.
+            return inputArray.Skip(startIndex).Take(length).ToArray();
         }
 
     }
