@@ -15,7 +15,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
     {
         private readonly IMemoryCache _memoryCache;
         private readonly ILog _log;
-        private readonly int _maxLengthNip;
+        private readonly int _minLengthNip;
 
         public NipManager(IMemoryCache memoryCache)
         {
@@ -24,7 +24,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
 
 
             // NIP должен состоять минимум из 10 цифр.
-            _maxLengthNip = 10;
+            _minLengthNip = 10;
         }
 
         #region Public methods
@@ -36,12 +36,12 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Helps
 
             // Length is checked before content, so "12AB" reports the length error and
             // "12345678AB" reports the digits error.
-            if (nip.Length < _maxLengthNip)
+            if (nip.Length < _minLengthNip)
             {
-                error = string.Format(PluginResources.InvalidNIPLength, _maxLengthNip);
+                error = string.Format(PluginResources.InvalidNIPLength, _minLengthNip);
 
                 _log.FinishMethod(
-                    $"false: The length should be at least {_maxLengthNip} characters");
+                    $"false: The length should be at least {_minLengthNip} characters");
                 return false;
             }
 
