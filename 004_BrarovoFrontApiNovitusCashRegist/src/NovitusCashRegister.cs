@@ -327,9 +327,9 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     {
                         var error = novitus.GetLastError();
                         int errorCode = int.Parse(error.LastError.ResValue);
-                        bool res = NovitusErr.OperationErrors.TryGetValue(errorCode, out var resS);
+                        bool res = NovitusErr.OperationErrors.TryGetValue(errorCode, out var errorText);
                         // Codes missing from the error table fall back to the UnknownError text.
-                        var newError = res ? resS : PluginResources.UnknownError;
+                        var newError = res ? errorText : PluginResources.UnknownError;
                         Log.InfoFormat("DoXReport :: Error : " + error.LastError.ResValue + " : " + newError);
 
                         throw new DeviceException("DoXReport :: Error : " + error.LastError.ResValue + " : " + newError);
@@ -397,8 +397,8 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
                     {
                         var error = novitus.GetLastError();
                         int errorCode = int.Parse(error.LastError.ResValue);
-                        bool res = NovitusErr.OperationErrors.TryGetValue(errorCode, out var resS);
-                        var newError = res ? resS : PluginResources.UnknownError;
+                        bool res = NovitusErr.OperationErrors.TryGetValue(errorCode, out var errorText);
+                        var newError = res ? errorText : PluginResources.UnknownError;
                         Log.InfoFormat("DoZReport :: Error : " + error.LastError.ResValue + " : " + newError);
 
                         throw new DeviceException("DoZReport :: Error : " + error.LastError.ResValue + " : " + newError);
@@ -1107,10 +1107,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 
             var customerName = chequeTask.CustomerDetailsInfo.Name;
             customerTaxID = chequeTask.CustomerDetailsInfo.Code;
-            var customerAdsress = Utils.GetCustomerAdsress(chequeTask.CustomerDetailsInfo);
-            customerData = Helps.PluginCustomerHelp.GetCustomerData(customerAdsress);
+            var customerAddress = Utils.GetCustomerAddress(chequeTask.CustomerDetailsInfo);
+            customerData = Helps.PluginCustomerHelp.GetCustomerData(customerAddress);
 
-            if (!Helps.CustomerValidator.CheckCustomer(customerName, customerTaxID, customerAdsress))
+            if (!Helps.CustomerValidator.CheckCustomer(customerName, customerTaxID, customerAddress))
             {
                 PluginLog.DebugError(Log, "CustomerValidator is false");
                 throw new PaymentActionFailedException(PluginResources.PleaseCheckInvoiceData,false);
@@ -1885,11 +1885,11 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
         /// </summary>
         private IEnumerable<Lines> RemoveHTMLTags(IEnumerable<Lines> list)
         {
-            Regex regexHTMLTegs = new Regex("<[^>]+>");
+            Regex regexHtmlTags = new Regex("<[^>]+>");
 
             var newLines = list.Select(line => new Lines
             {
-                Text = regexHTMLTegs.Replace(line.Text, "")
+                Text = regexHtmlTags.Replace(line.Text, "")
             });
 
             PluginLog.FinishMethod(Log, "newLines is", newLines);
@@ -2004,7 +2004,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 
             // The width is Font0Width but never below 40. For example, 48 gives 48, 32 gives 40,
             // and unset gives 40.
-            var maxUnitNameLenght = (int)Math.Max(_pluginCashRegister.GetDefaultDeviceSettings()?.Font0Width?.Value ?? MaxUnitName, MaxUnitName);
+            var maxUnitNameLength = (int)Math.Max(_pluginCashRegister.GetDefaultDeviceSettings()?.Font0Width?.Value ?? MaxUnitName, MaxUnitName);
 
             var host = PluginContext.Operations.GetHostRestaurant();
 
@@ -2012,24 +2012,24 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin
 
             try
             {
-                lines.Add(new Lines { Text = new String('*', maxUnitNameLenght) });
+                lines.Add(new Lines { Text = new String('*', maxUnitNameLength) });
 
                 if (!string.IsNullOrEmpty(host.LegalName))
-                    lines.Add(new Lines { Center = "yes", Text = Utils.NormalizeString(host.LegalName, maxUnitNameLenght) });
+                    lines.Add(new Lines { Center = "yes", Text = Utils.NormalizeString(host.LegalName, maxUnitNameLength) });
 
                 if (!string.IsNullOrEmpty(host.TaxId))
                     lines.Add(new Lines { Center = "yes", Text = host.TaxId });
 
-                lines.Add(new Lines { Text = new String('*', maxUnitNameLenght) });
+                lines.Add(new Lines { Text = new String('*', maxUnitNameLength) });
                 lines.Add(new Lines { Text = $"ZWROT DO PARAGONU nr: {orderNumber}" });
                 lines.Add(new Lines { Text = $"Z dnia: {openTime:yyyy-MM-dd HH:mm}" });
                 foreach (var product in products)
                 {
-                    lines.Add(new Lines { Text = $"{Utils.NormalizeString(product.Item1, maxUnitNameLenght)}   {product.Item2}" });
+                    lines.Add(new Lines { Text = $"{Utils.NormalizeString(product.Item1, maxUnitNameLength)}   {product.Item2}" });
                 }
-                lines.Add(new Lines { Text = new String('-', maxUnitNameLenght) });
+                lines.Add(new Lines { Text = new String('-', maxUnitNameLength) });
                 lines.Add(new Lines { Bold = "yes", Text = $"DO ZAPLATY:   {paymentsSum}" });
-                lines.Add(new Lines { Text = new String('-', maxUnitNameLenght) });
+                lines.Add(new Lines { Text = new String('-', maxUnitNameLength) });
 
                 novitus.PrintText(lines);
 

@@ -73,7 +73,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Extension
         /// <summary>
         /// The customer's address as one line; empty when there is none.
         /// </summary>
-        public static string GetCustomerAdsress(CustomerDetailsInfo customer)
+        public static string GetCustomerAddress(CustomerDetailsInfo customer)
         {
             return customer?.Address?.Trim() ?? string.Empty;
         }
