@@ -21,10 +21,10 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
 		public bool Connected => this.clientSocket != null && this.clientSocket.Connected;
 
-		internal ComEthernet(string adress, int port) : this()
+		internal ComEthernet(string address, int port) : this()
 		{			
 			this.Port = port;
-			this.Adress = adress;
+			this.Address = address;
 		}
 
 		internal ComEthernet()
@@ -35,7 +35,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 		internal int Port { get; set; } = 6001;
 
 		// Адрес
-		internal string Adress { get; set; } = string.Empty;
+		internal string Address { get; set; } = string.Empty;
 
 		// Событие изменения статуса порта
 		/// <summary>
@@ -65,9 +65,9 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 			handler?.Invoke(this, e);
 		}
 
-		internal bool Connect(string adress, int port)
+		internal bool Connect(string address, int port)
 		{
-			this.Adress = adress;
+			this.Address = address;
 			this.Port = port;
 			return this.Connect();
 		}
@@ -90,7 +90,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 			{
 				// Only a literal IP address is accepted; a host name throws here and Connect
 				// returns false.
-				IPAddress ipAddress = IPAddress.Parse(this.Adress);
+				IPAddress ipAddress = IPAddress.Parse(this.Address);
 
 				// A device that does not answer the ping is treated as unreachable: no TCP connect
 				// is tried, false is returned and no Opened event is raised.

@@ -97,7 +97,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Connector
 
                     portOpenResult = PortIsOpened;
 
-                    currentInterface = _ethport.Adress;
+                    currentInterface = _ethport.Address;
 
                     break;
 
