@@ -216,7 +216,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Service.CashRegisterFactor
         {
             // The line width defaults to 42 characters and can be chosen from 10 to 100.
             const int charsPerLine = 42;
-            const int font0Width = 100;
+            const int spinboxMaxWidth = 100;
             const int spinboxMinWidth = 10;
             
             var newSettings = new CashRegisterSettings
@@ -234,7 +234,7 @@ namespace Brarovo.Front.Api.NovitusCashRegisterPlugin.Service.CashRegisterFactor
                 Name = "Font0Width",
                 Value = charsPerLine,
                 Label = "Characters per line",
-                MaxValue = font0Width,
+                MaxValue = spinboxMaxWidth,
                 MinValue = spinboxMinWidth,
                 SettingKind = DeviceNumberSettingKind.DropDown
             };
