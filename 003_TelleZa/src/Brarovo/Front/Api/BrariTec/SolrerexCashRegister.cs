@@ -102,24 +102,24 @@ namespace Brarovo.Front.Api.BrariTec {
                     int delta = oismSize % readingSize;
                     int needsRead = oismSize / readingSize;
                     int countBytes = 0;
-                    StringBuilder dd = new StringBuilder();
-                    string stracto;
+                    StringBuilder sb = new StringBuilder();
+                    string reply;
                     while (i < needsRead * readingSize) {
                         var block = _worker?.OismRead(i, readingSize) ?? throw new Exception("OismRead error");
                         countBytes += block.Length;
-                        dd.Append(block.Text);
+                        sb.Append(block.Text);
                         i += readingSize;
                     }
                     if (delta > 0) {
                         var block = _worker?.OismRead(i, delta) ?? throw new Exception("OismRead error");
                         countBytes += block.Length;
-                        dd.Append(block.Text);
+                        sb.Append(block.Text);
                     }
                     _worker?.OismEnd();
-                    stracto = _worker?.GetTryToSendOism(dd.ToString(), _oismAddress, _oismPort);
+                    reply = _worker?.GetTryToSendOism(sb.ToString(), _oismAddress, _oismPort);
                     // The first argument is half the response's character count. For example, a
                     // 40-character response passes 20.
-                    _worker?.OismLoad(stracto.Length / 2, stracto);
+                    _worker?.OismLoad(reply.Length / 2, reply);
                     neededPending = _worker?.GetOismTransferStatus()?.Pending ?? 0;
                 }
 
@@ -162,13 +162,13 @@ namespace Brarovo.Front.Api.BrariTec {
                         viewManager.ShowOkPopup($"{CashRegisterInfo.FriendlyName}", "С момента обновления ключей в ОКП прошло более 60 дней, необходимо обратиться в службу техподдержки!");
                     }
                     var okpData = _worker?.OkpRead() ?? throw new Exception("OkpRead error");
-                    var stracto = _worker?.GetTryToSendOkp(okpData.Text, oldAddress, oldPort);
-                    if (string.IsNullOrEmpty(stracto)) {
+                    var reply = _worker?.GetTryToSendOkp(okpData.Text, oldAddress, oldPort);
+                    if (string.IsNullOrEmpty(reply)) {
                         viewManager.ShowErrorPopup("Не получены данные из ОКП!");
                         return;
                     }
                     try {
-                        _worker?.OkpLoad(stracto.Length / 2, stracto);
+                        _worker?.OkpLoad(reply.Length / 2, reply);
                     } catch (SolrerexException solrerexException) {
                         // Error code 448 repeats the whole exchange through recursion. Any other
                         // SolrerexException from OkpLoad ends the method without a log entry.
@@ -211,7 +211,7 @@ namespace Brarovo.Front.Api.BrariTec {
                     int delta = ofdSize % readingSize;
                     int needsRead = ofdSize / readingSize;
                     StringBuilder sb = new StringBuilder();
-                    string stracto;
+                    string reply;
                     int allBytesCount = 0;
                     while (i < needsRead * readingSize) {
                         var block = _worker?.OfdRead(i, readingSize) ?? throw new Exception("OfdRead error");
@@ -226,14 +226,14 @@ namespace Brarovo.Front.Api.BrariTec {
                     }
 
                     _worker?.OfdEnd();
-                    stracto = _worker?.GetTryToSendOfd(sb.ToString(), _ofdAddress, _ofdPort);
+                    reply = _worker?.GetTryToSendOfd(sb.ToString(), _ofdAddress, _ofdPort);
                     // With no reply, the operator is warned, and OfdLoad below still runs with a
                     // length of 0 and a null payload.
-                    if (stracto == null) {
+                    if (reply == null) {
                         PluginContext.Operations.AddWarningMessage($"Нет связи с ОФД. Кол-во неотправленных документов - {needPending}",
                             CashRegisterInfo.FriendlyName, TimeSpan.FromSeconds(20));
                     }
-                    _worker?.OfdLoad((stracto?.Length ?? 0) / 2, stracto);
+                    _worker?.OfdLoad((reply?.Length ?? 0) / 2, reply);
                     needPending = _worker?.GetOfdTransferStatus()?.Count ?? 0;
                 }
 
@@ -708,9 +708,9 @@ namespace Brarovo.Front.Api.BrariTec {
                         reqMarkingCode = _worker?.GetReqMarkingCode(saleItem.Amount ?? 0, ms.Item1, ms.Item2,
                         saleItem?.Ffd12?.AmountNumerator, saleItem?.Ffd12?.AmountDenominator);
                         if (!string.IsNullOrEmpty(reqMarkingCode?.Text)) {
-                            var stracto = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
-                            if (!string.IsNullOrEmpty(stracto)) {
-                                reqMarkingCode = _worker?.GetLoadMarkingCode(stracto);
+                            var reply = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
+                            if (!string.IsNullOrEmpty(reply)) {
+                                reqMarkingCode = _worker?.GetLoadMarkingCode(reply);
                             }
                         }
                     }
@@ -735,9 +735,9 @@ namespace Brarovo.Front.Api.BrariTec {
                         reqMarkingCode = _worker?.GetReqMarkingCode(saleItem.Amount ?? 0, ms.Item1, ms.Item2,
                         saleItem?.Ffd12?.AmountNumerator, saleItem?.Ffd12?.AmountDenominator);
                         if (!string.IsNullOrEmpty(reqMarkingCode?.Text)) {
-                            var stracto = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
-                            if (!string.IsNullOrEmpty(stracto)) {
-                                reqMarkingCode = _worker?.GetLoadMarkingCode(stracto);
+                            var reply = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
+                            if (!string.IsNullOrEmpty(reply)) {
+                                reqMarkingCode = _worker?.GetLoadMarkingCode(reply);
                             }
                         }
                     }
