@@ -82,12 +82,11 @@ namespace Brarovo.Front.Api.BrariTec {
                 if (oismStatus == null) {
                     throw new Exception("'OISM' not received");
                 }
-                var status = oismStatus;
-                if (status?.Pending < 1)
+                if (oismStatus?.Pending < 1)
                     return;
-                PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOism ({0} / {1}) :: Pending documents {2}.", DeviceName, _deviceId, status?.Pending), _debug);
+                PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOism ({0} / {1}) :: Pending documents {2}.", DeviceName, _deviceId, oismStatus?.Pending), _debug);
                 _worker?.OismCancel();
-                var neededPending = status.Pending;
+                var neededPending = oismStatus.Pending;
                 // Pending documents are read and uploaded in batches. The loop ends only when the
                 // register reports a pending count of 0, or when the status cannot be read.
                 while (neededPending > 0) {
@@ -190,15 +189,14 @@ namespace Brarovo.Front.Api.BrariTec {
         private void SendDataToOfd() {
             try {
                 PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOfd ({0} / {1}) :: started.", DeviceName, _deviceId), _debug);
-                var offdStatus = _worker?.GetOfdTransferStatus();
-                if (offdStatus == null) {
+                var ofdStatus = _worker?.GetOfdTransferStatus();
+                if (ofdStatus == null) {
                     throw new Exception("'OFD' not received");
                 }
-                var status = offdStatus;
-                if (status?.Count < 1)
+                if (ofdStatus?.Count < 1)
                     return;
                 _worker?.OfdCancel();
-                var needPending = status.Count;
+                var needPending = ofdStatus.Count;
                 while (needPending > 0) {
                     var ofdSize = _worker?.OfdBegin() ?? throw new Exception("Size not received");
 
@@ -367,7 +365,6 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 var ofd = _worker?.GetOfdSettings();
                 if (ofd != null) {
-                    var client = ofd.Client;
                     _ofdAddress = ofd.Address;
                     _ofdPort = ofd.Port;
 
