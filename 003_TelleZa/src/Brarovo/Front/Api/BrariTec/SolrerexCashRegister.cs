@@ -558,17 +558,14 @@ namespace Brarovo.Front.Api.BrariTec {
 
                     if (_printAdditionalText) {
                         string textLine = null;
-                        string text;
                         // When both sums are positive, only the discount line is printed, because
                         // it is assigned last.
                         if (saleItem.IncreaseSum > decimal.Zero) {
-                            text = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
-                            textLine = $"{text}";
+                            textLine = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
                         }
 
                         if (saleItem.DiscountSum > decimal.Zero) {
-                            text = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
-                            textLine = $"{text}";
+                            textLine = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
                         }
 
                         if (!string.IsNullOrEmpty(textLine)) {
@@ -581,13 +578,11 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 string totalTextLine = null;
                 if (chequeTask.IncreaseSum > decimal.Zero) {
-                    var text = $"  * Общая надбавка {chequeTask.IncreaseSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая надбавка {chequeTask.IncreaseSum.Value:0.00} р.";
                 }
 
                 if (chequeTask.DiscountSum > decimal.Zero) {
-                    var text = $"  * Общая скидка {chequeTask.DiscountSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая скидка {chequeTask.DiscountSum.Value:0.00} р.";
                 }
 
                 if (!string.IsNullOrEmpty(totalTextLine)) {
@@ -1662,15 +1657,12 @@ namespace Brarovo.Front.Api.BrariTec {
                            saleItem.Sum ?? decimal.Zero, saleItem.Name, packets,
                            GetCalculationMetod(saleItem.TransferType, DeviceName, _deviceId, _debug), "1");
                     string textLine = null;
-                    string text;
                     if (saleItem.IncreaseSum > decimal.Zero) {
-                        text = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
-                        textLine = $"{text}";
+                        textLine = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
                     }
 
                     if (saleItem.DiscountSum > decimal.Zero) {
-                        text = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
-                        textLine = $"{text}";
+                        textLine = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
                     }
 
                     if (!string.IsNullOrEmpty(textLine)) {
@@ -1694,13 +1686,11 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 string totalTextLine = null;
                 if (task.IncreaseSum > decimal.Zero) {
-                    var text = $"  * Общая надбавка {task.IncreaseSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая надбавка {task.IncreaseSum.Value:0.00} р.";
                 }
 
                 if (task.DiscountSum > decimal.Zero) {
-                    var text = $"  * Общая скидка {task.DiscountSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая скидка {task.DiscountSum.Value:0.00} р.";
                 }
 
                 if (!string.IsNullOrEmpty(totalTextLine)) {
