@@ -774,11 +774,11 @@ namespace Brarovo.Front.Api.BrariTec {
             return (ret, packets);
         }
 
-        private static EnumCalculationMetod GetCalculationMetod(ChequeTransferType trasferType, string DeviceName,
-            Guid _deviceId, bool _debug) {
-            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: started.", DeviceName, _deviceId), _debug);
+        private static EnumCalculationMetod GetCalculationMetod(ChequeTransferType transferType, string deviceName,
+            Guid deviceId, bool debug) {
+            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: started.", deviceName, deviceId), debug);
             // Unmapped transfer types are treated as full payment.
-            EnumCalculationMetod calcMetod = trasferType switch {
+            EnumCalculationMetod calcMetod = transferType switch {
                 ChequeTransferType.Prepayment100 => EnumCalculationMetod.Prepayment100,
                 ChequeTransferType.Prepayment => EnumCalculationMetod.Prepayment,
                 ChequeTransferType.Advance => EnumCalculationMetod.AdvancePayment,
@@ -788,7 +788,7 @@ namespace Brarovo.Front.Api.BrariTec {
                 ChequeTransferType.CreditPayment => EnumCalculationMetod.CreditPayment,
                 _ => EnumCalculationMetod.FullPayment
             };
-            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: finished.", DeviceName, _deviceId), _debug);
+            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: finished.", deviceName, deviceId), debug);
             return calcMetod;
         }
 
@@ -1141,16 +1141,16 @@ namespace Brarovo.Front.Api.BrariTec {
             PluginHelpers.Debug(PluginContext.Log, "PrintAdditionalData :: finished", _debug);
         }
 
-        private static int[] GetQrCodeSize(Version _fwVersion, bool _debug) {
+        private static int[] GetQrCodeSize(Version fwVersion, bool debug) {
             int[] res = null;
-            PluginHelpers.Debug(PluginContext.Log, $"GetQrCodeSize :: {_fwVersion}", _debug);
+            PluginHelpers.Debug(PluginContext.Log, $"GetQrCodeSize :: {fwVersion}", debug);
             // Version 1.2.11 and later uses the wider size table. Older firmware caps both LARGE
             // and EXTRALARGE at 4.
-            if (_fwVersion > new Version("1.2.10")) {
-                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: >= 1.2.11", _debug);
+            if (fwVersion > new Version("1.2.10")) {
+                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: >= 1.2.11", debug);
                 res = new int[] { 2, 4, 6, 8, 10 };
             } else {
-                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: < 1.2.11", _debug);
+                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: < 1.2.11", debug);
                 res = new int[] { 1, 2, 3, 4, 4 };
             }
             return res;
