@@ -836,8 +836,8 @@ namespace Brarovo.Front.Api.BrariTec {
             {
                 EnumShiftState.Closed => (int)EnumShiftState.Closed,
                 EnumShiftState.Opened => (int)EnumShiftState.Opened,
-                EnumShiftState.Expiried => 9,
-                _ => 9
+                EnumShiftState.Expiried => (int)EnumShiftState.Expiried,
+                _ => (int)EnumShiftState.Expiried
             };
 
             var ret = new CashRegisterStatus {
