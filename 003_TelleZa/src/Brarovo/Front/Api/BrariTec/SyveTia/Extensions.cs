@@ -494,10 +494,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             if (string.IsNullOrEmpty(str))
                 return 0;
 
-            var sttrs = str.Split('|');
+            var parts = str.Split('|');
             // The string must hold exactly two '|'-separated fields, otherwise 0 is returned. pos
             // must be 0 or 1, and non-numeric text makes Convert.ToInt32 throw.
-            return sttrs.Length != 2 ? 0 : System.Convert.ToInt32(sttrs[pos].Trim());
+            return parts.Length != 2 ? 0 : System.Convert.ToInt32(parts[pos].Trim());
         }
 
         public static decimal GetInOut(this string str, int pos)
@@ -505,10 +505,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             if (string.IsNullOrEmpty(str))
                 return 0;
 
-            var sttrs = str.Split('|');
+            var parts = str.Split('|');
             // The field is an integer count of hundredths. For example, "1|2550" with pos 1 gives
             // 25.50.
-            return sttrs.Length != 2 ? 0 : ((decimal)System.Convert.ToInt32(sttrs[pos].Trim()) / 100);
+            return parts.Length != 2 ? 0 : ((decimal)System.Convert.ToInt32(parts[pos].Trim()) / 100);
         }
 
         public static string GetTryToSendOkp(this SyveTia protocol, string message, string address, int port)
