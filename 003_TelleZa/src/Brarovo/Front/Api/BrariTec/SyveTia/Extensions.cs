@@ -535,9 +535,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОКП !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
@@ -569,9 +567,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОИСМ !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
@@ -607,9 +603,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОФД !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
