@@ -230,8 +230,8 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                 }
 
                 // если расхождение есть, обрабатываем через выделение единственной первой позиции
-                var restSum = amount - 1.0M;
-                var restSumResult = RoundAwayFromZero(price * restSum, 2);
+                var restAmount = amount - 1.0M;
+                var restSumResult = RoundAwayFromZero(price * restAmount, 2);
                 var firstSumResult = sum - restSumResult;
 
                 // Проверяем, что расчет корректен
@@ -261,7 +261,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                     continue;
                 }
 
-                PluginContext.Log.Info($"GenerateNewChequeTaskSales :: Разбиение: первая позиция Sum={firstSumResult}/1, остаток Sum={restSumResult}/{restSum}");
+                PluginContext.Log.Info($"GenerateNewChequeTaskSales :: Разбиение: первая позиция Sum={firstSumResult}/1, остаток Sum={restSumResult}/{restAmount}");
 
                 var chequeTask1stSale = Clone(chequeTaskSale);
                 // ind is always 1 here, so the first part always carries quantity 1.
@@ -273,10 +273,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                 PluginHelpers.DebugJson(PluginContext.Log, chequeTask1stSale);
 
                 // Добавляем остаток только если он больше нуля
-                if (restSum > 0)
+                if (restAmount > 0)
                 {
                     var chequeTaskRestSales = Clone(chequeTaskSale);
-                    chequeTaskRestSales.Amount = restSum;
+                    chequeTaskRestSales.Amount = restAmount;
                     chequeTaskRestSales.Price = price; // Используем оригинальную цену для остатка
                     chequeTaskRestSales.Sum = restSumResult;
 
