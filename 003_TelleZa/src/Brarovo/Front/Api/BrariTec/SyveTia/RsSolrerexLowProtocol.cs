@@ -147,14 +147,14 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                             case 0x3c: //STX
                                 // The '<' prefix byte has already been consumed by the single-byte
                                 // read, so it is put back here to keep the reply whole.
-                                var recieveString = new StringBuilder("<");
+                                var receiveString = new StringBuilder("<");
                                 var buffer = new byte[2048];
-                                var temp = false;
+                                var etxFound = false;
                                 Stopwatch sw = Stopwatch.StartNew();
 
                                 // Collects bytes until ETX or until 10 s pass. A reply without ETX
                                 // in that time is treated as an error.
-                                while (!temp && sw.ElapsedMilliseconds < 10000)
+                                while (!etxFound && sw.ElapsedMilliseconds < 10000)
                                 {
                                     if (_serialPort.BytesToRead > 0)
                                     {
@@ -167,15 +167,15 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                                             // after it in the same chunk are dropped.
                                             if (buffer[j] == 0x03)
                                             {
-                                                recieveString.Append(Encoding.Default.GetString(buffer, 0, j));
-                                                temp = true;
+                                                receiveString.Append(Encoding.Default.GetString(buffer, 0, j));
+                                                etxFound = true;
                                                 break;
                                             }
                                         }
 
-                                        if (!temp)
+                                        if (!etxFound)
                                         {
-                                            recieveString.Append(Encoding.Default.GetString(buffer, 0, bytesRead));
+                                            receiveString.Append(Encoding.Default.GetString(buffer, 0, bytesRead));
                                         }
                                     }
                                     else
@@ -185,8 +185,8 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                                 }
 
 
-                                if (!temp) throw new SolrerexException("Не найден маркер конца сообщения (ETX)");
-                                return recieveString.ToString();
+                                if (!etxFound) throw new SolrerexException("Не найден маркер конца сообщения (ETX)");
+                                return receiveString.ToString();
                             default:
                                 Notify($"Данные не распознаны: 0x{b[0]:X2}");
                                 throw new SolrerexException("Данные не распознаны");
