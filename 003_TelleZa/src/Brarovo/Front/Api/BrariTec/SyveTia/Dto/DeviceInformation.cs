@@ -33,7 +33,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia.Dto {
 		/// MAC–адрес сетевого модуля ККТ
 		/// </summary>
 		[XmlAttribute(AttributeName = "MAC")]
-		public string TxtNumber { get; set; }
+		public string Mac { get; set; }
 		/// <summary>
 		/// Статус
 		/// </summary>
