@@ -352,11 +352,10 @@ namespace Brarovo.Front.Api.BrariTec
         };
 
         /// <summary>
-        /// The field name and its Name differ. The EnablePrinterTrace getter finds this entry only
-        /// through the Name string, so renaming the field changes nothing and changing Name breaks
-        /// the getter.
+        /// The EnablePrinterTrace getter finds this entry only through the Name string, so
+        /// renaming the field changes nothing and changing Name breaks the getter.
         /// </summary>
-        public static readonly DeviceBooleanSetting DefaultPrintItemsOnCheque = new DeviceBooleanSetting
+        public static readonly DeviceBooleanSetting DefaultEnablePrinterTrace = new DeviceBooleanSetting
         {
             Name = "EnablePrinterTrace",
             Value = true,
@@ -517,7 +516,7 @@ namespace Brarovo.Front.Api.BrariTec
         }
 
         /// <summary>
-        /// Backed by the DefaultPrintItemsOnCheque field, whose Name is EnablePrinterTrace.
+        /// Backed by the DefaultEnablePrinterTrace field, whose Name is EnablePrinterTrace.
         /// </summary>
         public DeviceBooleanSetting EnablePrinterTrace
         {
