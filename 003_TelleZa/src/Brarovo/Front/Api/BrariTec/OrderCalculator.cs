@@ -12,13 +12,13 @@ namespace Brarovo.Front.Api.BrariTec
         public static OrderResult Calculate(decimal price, decimal amount, decimal paidSum)
         {
             // Переводим цену в копейки для вычислений
-            long priceRub = (long)Math.Round(price * 100);
+            long priceKop = (long)Math.Round(price * 100);
             long amountUnit = (long)Math.Round(amount * 1000);
-            long paidSumRub = (long)Math.Round(paidSum * 100);
+            long paidSumKop = (long)Math.Round(paidSum * 100);
 
             // Вычисляем итоговую сумму в копейках
-            long finalCalcSum = (priceRub * amountUnit) / 1000;
-            long paidDiffSum = paidSumRub - finalCalcSum;
+            long finalCalcSum = (priceKop * amountUnit) / 1000;
+            long paidDiffSum = paidSumKop - finalCalcSum;
 
             decimal priceDiscount = 0;
             decimal priceIncrease = 0;
