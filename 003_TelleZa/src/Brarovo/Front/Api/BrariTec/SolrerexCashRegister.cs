@@ -1066,9 +1066,9 @@ namespace Brarovo.Front.Api.BrariTec {
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(line);
                     foreach (string tag in knownTags) {
-                        XmlNodeList o = xmlDoc.GetElementsByTagName(tag);
-                        if (o.Count > 0) {
-                            xmlList = o;
+                        XmlNodeList nodes = xmlDoc.GetElementsByTagName(tag);
+                        if (nodes.Count > 0) {
+                            xmlList = nodes;
                             break;
                         }
                     }
