@@ -867,8 +867,8 @@ namespace TelleZa
             xA.SetAttributeValue("ITEM", itemQuantity);
             xA.SetAttributeValue("TAX", tax);
             xA.SetAttributeValue("UNIT", unit);
-            xA.SetAttributeValue("PRICE", $"{(int)(price * (decimal)100)}");
-            xA.SetAttributeValue("TOTAL", $"{(int)(total * (decimal)100)}");
+            xA.SetAttributeValue("PRICE", $"{(int)(price * 100)}");
+            xA.SetAttributeValue("TOTAL", $"{(int)(total * 100)}");
 
             // 3в12 признак способа расчета
             xA.SetAttributeValue("MODE", (int)mode);
@@ -921,12 +921,12 @@ namespace TelleZa
             // value.
             var xp = DoElement;
             xp.SetAttributeValue("CHECK", "PAY");
-            xp.SetAttributeValue("PA", $"{(int)(cash * (decimal)100)}");
-            if (card.HasValue) xp.SetAttributeValue("PB", $"{(int)(card.Value * (decimal)100)}");
-            if (avans.HasValue) xp.SetAttributeValue("PC", $"{(int)(avans.Value * (decimal)100)}");
-            if (credit.HasValue) xp.SetAttributeValue("PD", $"{(int)(credit.Value * (decimal)100)}");
-            if (preds.HasValue) xp.SetAttributeValue("PE", $"{(int)(preds.Value * (decimal)100)}");
-            if (round.HasValue) xp.SetAttributeValue("ROUND", $"{(int)(round.Value * (decimal)100)}");
+            xp.SetAttributeValue("PA", $"{(int)(cash * 100)}");
+            if (card.HasValue) xp.SetAttributeValue("PB", $"{(int)(card.Value * 100)}");
+            if (avans.HasValue) xp.SetAttributeValue("PC", $"{(int)(avans.Value * 100)}");
+            if (credit.HasValue) xp.SetAttributeValue("PD", $"{(int)(credit.Value * 100)}");
+            if (preds.HasValue) xp.SetAttributeValue("PE", $"{(int)(preds.Value * 100)}");
+            if (round.HasValue) xp.SetAttributeValue("ROUND", $"{(int)(round.Value * 100)}");
             Execute(xp);
         }
 
