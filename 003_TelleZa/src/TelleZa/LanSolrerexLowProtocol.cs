@@ -91,14 +91,14 @@ namespace TelleZa
 
                     if (_stream.CanWrite)
                     {
-                        var cmd = string.Empty;
+                        var postfix = string.Empty;
                         // Every chunk except the last is followed by character 23.
                         if(i != commands.Count - 1)
-                            cmd = ((char)23).ToString();
+                            postfix = ((char)23).ToString();
 
                         // Passing the character count as the byte count holds only because the
                         // device encoding is single-byte.
-                        _stream.Write(Extensions.DeviceEncoding.GetBytes(commands[i] + cmd), 0, (commands[i] + cmd).Length);
+                        _stream.Write(Extensions.DeviceEncoding.GetBytes(commands[i] + postfix), 0, (commands[i] + postfix).Length);
                     }
                     else
                         throw new Exception($"({GetType().Name}) Поток закрыт для записи");
@@ -109,7 +109,7 @@ namespace TelleZa
                 if (_stream.CanRead)
                 {
                     var bytes = new Byte[1024];
-                    int b;
+                    int readBytes;
 
                     // Reads until the printer closes the connection and Read returns 0. A silent
                     // peer makes Read throw IOException after the 25-second ReceiveTimeout.
@@ -117,9 +117,9 @@ namespace TelleZa
                     // two bytes.
                     do
                     {
-                        b = _stream.Read(bytes, 0, bytes.Length);
-                        responseBuilder.Append(Extensions.DeviceEncoding.GetString(bytes, 0, b));
-                    } while (b > 0);
+                        readBytes = _stream.Read(bytes, 0, bytes.Length);
+                        responseBuilder.Append(Extensions.DeviceEncoding.GetString(bytes, 0, readBytes));
+                    } while (readBytes > 0);
                     
                 }
                 else
