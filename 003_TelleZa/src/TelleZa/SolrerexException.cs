@@ -31,7 +31,7 @@ namespace TelleZa
         /// number. The table is an instance field rebuilt for every exception, so a duplicate key
         /// would make every constructor throw ArgumentException.
         /// </summary>
-        private readonly Dictionary<int, string> errorCode = new Dictionary<int, string>
+        private readonly Dictionary<int, string> errorDescriptions = new Dictionary<int, string>
         {
             {0x00, "ОК"},
             {0x01, "Неизвестная операция"},
@@ -300,7 +300,7 @@ namespace TelleZa
                 {
                     ErrorCode = err;
 
-                    if (errorCode.TryGetValue(err, out var description))
+                    if (errorDescriptions.TryGetValue(err, out var description))
                     {
                         // Example: No="21" TAG="1008" PAR="3" gives "(21) Операция ФН невыполнима:
                         // смена закрыта (TAG: 1008,PAR: 3)". Without those attributes the
