@@ -82,12 +82,11 @@ namespace Brarovo.Front.Api.BrariTec {
                 if (oismStatus == null) {
                     throw new Exception("'OISM' not received");
                 }
-                var status = oismStatus;
-                if (status?.Pending < 1)
+                if (oismStatus?.Pending < 1)
                     return;
-                PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOism ({0} / {1}) :: Pending documents {2}.", DeviceName, _deviceId, status?.Pending), _debug);
+                PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOism ({0} / {1}) :: Pending documents {2}.", DeviceName, _deviceId, oismStatus?.Pending), _debug);
                 _worker?.OismCancel();
-                var neededPending = status.Pending;
+                var neededPending = oismStatus.Pending;
                 // Pending documents are read and uploaded in batches. The loop ends only when the
                 // register reports a pending count of 0, or when the status cannot be read.
                 while (neededPending > 0) {
@@ -102,24 +101,24 @@ namespace Brarovo.Front.Api.BrariTec {
                     int delta = oismSize % readingSize;
                     int needsRead = oismSize / readingSize;
                     int countBytes = 0;
-                    StringBuilder dd = new StringBuilder();
-                    string stracto;
+                    StringBuilder sb = new StringBuilder();
+                    string reply;
                     while (i < needsRead * readingSize) {
                         var block = _worker?.OismRead(i, readingSize) ?? throw new Exception("OismRead error");
                         countBytes += block.Length;
-                        dd.Append(block.Text);
+                        sb.Append(block.Text);
                         i += readingSize;
                     }
                     if (delta > 0) {
                         var block = _worker?.OismRead(i, delta) ?? throw new Exception("OismRead error");
                         countBytes += block.Length;
-                        dd.Append(block.Text);
+                        sb.Append(block.Text);
                     }
                     _worker?.OismEnd();
-                    stracto = _worker?.GetTryToSendOism(dd.ToString(), _oismAddress, _oismPort);
+                    reply = _worker?.GetTryToSendOism(sb.ToString(), _oismAddress, _oismPort);
                     // The first argument is half the response's character count. For example, a
                     // 40-character response passes 20.
-                    _worker?.OismLoad(stracto.Length / 2, stracto);
+                    _worker?.OismLoad(reply.Length / 2, reply);
                     neededPending = _worker?.GetOismTransferStatus()?.Pending ?? 0;
                 }
 
@@ -162,13 +161,13 @@ namespace Brarovo.Front.Api.BrariTec {
                         viewManager.ShowOkPopup($"{CashRegisterInfo.FriendlyName}", "С момента обновления ключей в ОКП прошло более 60 дней, необходимо обратиться в службу техподдержки!");
                     }
                     var okpData = _worker?.OkpRead() ?? throw new Exception("OkpRead error");
-                    var stracto = _worker?.GetTryToSendOkp(okpData.Text, oldAddress, oldPort);
-                    if (string.IsNullOrEmpty(stracto)) {
+                    var reply = _worker?.GetTryToSendOkp(okpData.Text, oldAddress, oldPort);
+                    if (string.IsNullOrEmpty(reply)) {
                         viewManager.ShowErrorPopup("Не получены данные из ОКП!");
                         return;
                     }
                     try {
-                        _worker?.OkpLoad(stracto.Length / 2, stracto);
+                        _worker?.OkpLoad(reply.Length / 2, reply);
                     } catch (SolrerexException solrerexException) {
                         // Error code 448 repeats the whole exchange through recursion. Any other
                         // SolrerexException from OkpLoad ends the method without a log entry.
@@ -190,15 +189,14 @@ namespace Brarovo.Front.Api.BrariTec {
         private void SendDataToOfd() {
             try {
                 PluginHelpers.Debug(PluginContext.Log, string.Format("SendDataToOfd ({0} / {1}) :: started.", DeviceName, _deviceId), _debug);
-                var offdStatus = _worker?.GetOfdTransferStatus();
-                if (offdStatus == null) {
+                var ofdStatus = _worker?.GetOfdTransferStatus();
+                if (ofdStatus == null) {
                     throw new Exception("'OFD' not received");
                 }
-                var status = offdStatus;
-                if (status?.Count < 1)
+                if (ofdStatus?.Count < 1)
                     return;
                 _worker?.OfdCancel();
-                var needPending = status.Count;
+                var needPending = ofdStatus.Count;
                 while (needPending > 0) {
                     var ofdSize = _worker?.OfdBegin() ?? throw new Exception("Size not received");
 
@@ -211,7 +209,7 @@ namespace Brarovo.Front.Api.BrariTec {
                     int delta = ofdSize % readingSize;
                     int needsRead = ofdSize / readingSize;
                     StringBuilder sb = new StringBuilder();
-                    string stracto;
+                    string reply;
                     int allBytesCount = 0;
                     while (i < needsRead * readingSize) {
                         var block = _worker?.OfdRead(i, readingSize) ?? throw new Exception("OfdRead error");
@@ -226,14 +224,14 @@ namespace Brarovo.Front.Api.BrariTec {
                     }
 
                     _worker?.OfdEnd();
-                    stracto = _worker?.GetTryToSendOfd(sb.ToString(), _ofdAddress, _ofdPort);
+                    reply = _worker?.GetTryToSendOfd(sb.ToString(), _ofdAddress, _ofdPort);
                     // With no reply, the operator is warned, and OfdLoad below still runs with a
                     // length of 0 and a null payload.
-                    if (stracto == null) {
+                    if (reply == null) {
                         PluginContext.Operations.AddWarningMessage($"Нет связи с ОФД. Кол-во неотправленных документов - {needPending}",
                             CashRegisterInfo.FriendlyName, TimeSpan.FromSeconds(20));
                     }
-                    _worker?.OfdLoad((stracto?.Length ?? 0) / 2, stracto);
+                    _worker?.OfdLoad((reply?.Length ?? 0) / 2, reply);
                     needPending = _worker?.GetOfdTransferStatus()?.Count ?? 0;
                 }
 
@@ -367,7 +365,6 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 var ofd = _worker?.GetOfdSettings();
                 if (ofd != null) {
-                    var client = ofd.Client;
                     _ofdAddress = ofd.Address;
                     _ofdPort = ofd.Port;
 
@@ -561,17 +558,14 @@ namespace Brarovo.Front.Api.BrariTec {
 
                     if (_printAdditionalText) {
                         string textLine = null;
-                        string text;
                         // When both sums are positive, only the discount line is printed, because
                         // it is assigned last.
                         if (saleItem.IncreaseSum > decimal.Zero) {
-                            text = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
-                            textLine = $"{text}";
+                            textLine = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
                         }
 
                         if (saleItem.DiscountSum > decimal.Zero) {
-                            text = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
-                            textLine = $"{text}";
+                            textLine = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
                         }
 
                         if (!string.IsNullOrEmpty(textLine)) {
@@ -584,13 +578,11 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 string totalTextLine = null;
                 if (chequeTask.IncreaseSum > decimal.Zero) {
-                    var text = $"  * Общая надбавка {chequeTask.IncreaseSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая надбавка {chequeTask.IncreaseSum.Value:0.00} р.";
                 }
 
                 if (chequeTask.DiscountSum > decimal.Zero) {
-                    var text = $"  * Общая скидка {chequeTask.DiscountSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая скидка {chequeTask.DiscountSum.Value:0.00} р.";
                 }
 
                 if (!string.IsNullOrEmpty(totalTextLine)) {
@@ -708,9 +700,9 @@ namespace Brarovo.Front.Api.BrariTec {
                         reqMarkingCode = _worker?.GetReqMarkingCode(saleItem.Amount ?? 0, ms.Item1, ms.Item2,
                         saleItem?.Ffd12?.AmountNumerator, saleItem?.Ffd12?.AmountDenominator);
                         if (!string.IsNullOrEmpty(reqMarkingCode?.Text)) {
-                            var stracto = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
-                            if (!string.IsNullOrEmpty(stracto)) {
-                                reqMarkingCode = _worker?.GetLoadMarkingCode(stracto);
+                            var reply = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
+                            if (!string.IsNullOrEmpty(reply)) {
+                                reqMarkingCode = _worker?.GetLoadMarkingCode(reply);
                             }
                         }
                     }
@@ -735,9 +727,9 @@ namespace Brarovo.Front.Api.BrariTec {
                         reqMarkingCode = _worker?.GetReqMarkingCode(saleItem.Amount ?? 0, ms.Item1, ms.Item2,
                         saleItem?.Ffd12?.AmountNumerator, saleItem?.Ffd12?.AmountDenominator);
                         if (!string.IsNullOrEmpty(reqMarkingCode?.Text)) {
-                            var stracto = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
-                            if (!string.IsNullOrEmpty(stracto)) {
-                                reqMarkingCode = _worker?.GetLoadMarkingCode(stracto);
+                            var reply = _worker?.GetTryToSendOism(reqMarkingCode.Text, _oismAddress, _oismPort);
+                            if (!string.IsNullOrEmpty(reply)) {
+                                reqMarkingCode = _worker?.GetLoadMarkingCode(reply);
                             }
                         }
                     }
@@ -782,11 +774,11 @@ namespace Brarovo.Front.Api.BrariTec {
             return (ret, packets);
         }
 
-        private static EnumCalculationMetod GetCalculationMetod(ChequeTransferType trasferType, string DeviceName,
-            Guid _deviceId, bool _debug) {
-            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: started.", DeviceName, _deviceId), _debug);
+        private static EnumCalculationMetod GetCalculationMetod(ChequeTransferType transferType, string deviceName,
+            Guid deviceId, bool debug) {
+            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: started.", deviceName, deviceId), debug);
             // Unmapped transfer types are treated as full payment.
-            EnumCalculationMetod calcMetod = trasferType switch {
+            EnumCalculationMetod calcMetod = transferType switch {
                 ChequeTransferType.Prepayment100 => EnumCalculationMetod.Prepayment100,
                 ChequeTransferType.Prepayment => EnumCalculationMetod.Prepayment,
                 ChequeTransferType.Advance => EnumCalculationMetod.AdvancePayment,
@@ -796,7 +788,7 @@ namespace Brarovo.Front.Api.BrariTec {
                 ChequeTransferType.CreditPayment => EnumCalculationMetod.CreditPayment,
                 _ => EnumCalculationMetod.FullPayment
             };
-            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: finished.", DeviceName, _deviceId), _debug);
+            PluginHelpers.Debug(PluginContext.Log, string.Format("GetCalculationMetod ({0} / {1}) :: finished.", deviceName, deviceId), debug);
             return calcMetod;
         }
 
@@ -844,8 +836,8 @@ namespace Brarovo.Front.Api.BrariTec {
             {
                 EnumShiftState.Closed => (int)EnumShiftState.Closed,
                 EnumShiftState.Opened => (int)EnumShiftState.Opened,
-                EnumShiftState.Expiried => 9,
-                _ => 9
+                EnumShiftState.Expiried => (int)EnumShiftState.Expiried,
+                _ => (int)EnumShiftState.Expiried
             };
 
             var ret = new CashRegisterStatus {
@@ -1074,9 +1066,9 @@ namespace Brarovo.Front.Api.BrariTec {
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(line);
                     foreach (string tag in knownTags) {
-                        XmlNodeList o = xmlDoc.GetElementsByTagName(tag);
-                        if (o.Count > 0) {
-                            xmlList = o;
+                        XmlNodeList nodes = xmlDoc.GetElementsByTagName(tag);
+                        if (nodes.Count > 0) {
+                            xmlList = nodes;
                             break;
                         }
                     }
@@ -1149,16 +1141,16 @@ namespace Brarovo.Front.Api.BrariTec {
             PluginHelpers.Debug(PluginContext.Log, "PrintAdditionalData :: finished", _debug);
         }
 
-        private static int[] GetQrCodeSize(Version _fwVersion, bool _debug) {
+        private static int[] GetQrCodeSize(Version fwVersion, bool debug) {
             int[] res = null;
-            PluginHelpers.Debug(PluginContext.Log, $"GetQrCodeSize :: {_fwVersion}", _debug);
+            PluginHelpers.Debug(PluginContext.Log, $"GetQrCodeSize :: {fwVersion}", debug);
             // Version 1.2.11 and later uses the wider size table. Older firmware caps both LARGE
             // and EXTRALARGE at 4.
-            if (_fwVersion > new Version("1.2.10")) {
-                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: >= 1.2.11", _debug);
+            if (fwVersion > new Version("1.2.10")) {
+                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: >= 1.2.11", debug);
                 res = new int[] { 2, 4, 6, 8, 10 };
             } else {
-                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: < 1.2.11", _debug);
+                PluginHelpers.Debug(PluginContext.Log, "GetQrCodeSize :: < 1.2.11", debug);
                 res = new int[] { 1, 2, 3, 4, 4 };
             }
             return res;
@@ -1665,15 +1657,12 @@ namespace Brarovo.Front.Api.BrariTec {
                            saleItem.Sum ?? decimal.Zero, saleItem.Name, packets,
                            GetCalculationMetod(saleItem.TransferType, DeviceName, _deviceId, _debug), "1");
                     string textLine = null;
-                    string text;
                     if (saleItem.IncreaseSum > decimal.Zero) {
-                        text = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
-                        textLine = $"{text}";
+                        textLine = $"  * Надбавка {saleItem.IncreaseSum.Value:0.00} р.";
                     }
 
                     if (saleItem.DiscountSum > decimal.Zero) {
-                        text = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
-                        textLine = $"{text}";
+                        textLine = $"  * Скидка {saleItem.DiscountSum.Value:0.00} р.";
                     }
 
                     if (!string.IsNullOrEmpty(textLine)) {
@@ -1697,13 +1686,11 @@ namespace Brarovo.Front.Api.BrariTec {
 
                 string totalTextLine = null;
                 if (task.IncreaseSum > decimal.Zero) {
-                    var text = $"  * Общая надбавка {task.IncreaseSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая надбавка {task.IncreaseSum.Value:0.00} р.";
                 }
 
                 if (task.DiscountSum > decimal.Zero) {
-                    var text = $"  * Общая скидка {task.DiscountSum.Value:0.00} р.";
-                    totalTextLine = $"{text}";
+                    totalTextLine = $"  * Общая скидка {task.DiscountSum.Value:0.00} р.";
                 }
 
                 if (!string.IsNullOrEmpty(totalTextLine)) {

@@ -230,8 +230,8 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                 }
 
                 // если расхождение есть, обрабатываем через выделение единственной первой позиции
-                var restSum = amount - 1.0M;
-                var restSumResult = RoundAwayFromZero(price * restSum, 2);
+                var restAmount = amount - 1.0M;
+                var restSumResult = RoundAwayFromZero(price * restAmount, 2);
                 var firstSumResult = sum - restSumResult;
 
                 // Проверяем, что расчет корректен
@@ -261,7 +261,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                     continue;
                 }
 
-                PluginContext.Log.Info($"GenerateNewChequeTaskSales :: Разбиение: первая позиция Sum={firstSumResult}/1, остаток Sum={restSumResult}/{restSum}");
+                PluginContext.Log.Info($"GenerateNewChequeTaskSales :: Разбиение: первая позиция Sum={firstSumResult}/1, остаток Sum={restSumResult}/{restAmount}");
 
                 var chequeTask1stSale = Clone(chequeTaskSale);
                 // ind is always 1 here, so the first part always carries quantity 1.
@@ -273,10 +273,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
                 PluginHelpers.DebugJson(PluginContext.Log, chequeTask1stSale);
 
                 // Добавляем остаток только если он больше нуля
-                if (restSum > 0)
+                if (restAmount > 0)
                 {
                     var chequeTaskRestSales = Clone(chequeTaskSale);
-                    chequeTaskRestSales.Amount = restSum;
+                    chequeTaskRestSales.Amount = restAmount;
                     chequeTaskRestSales.Price = price; // Используем оригинальную цену для остатка
                     chequeTaskRestSales.Sum = restSumResult;
 
@@ -494,10 +494,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             if (string.IsNullOrEmpty(str))
                 return 0;
 
-            var sttrs = str.Split('|');
+            var parts = str.Split('|');
             // The string must hold exactly two '|'-separated fields, otherwise 0 is returned. pos
             // must be 0 or 1, and non-numeric text makes Convert.ToInt32 throw.
-            return sttrs.Length != 2 ? 0 : System.Convert.ToInt32(sttrs[pos].Trim());
+            return parts.Length != 2 ? 0 : System.Convert.ToInt32(parts[pos].Trim());
         }
 
         public static decimal GetInOut(this string str, int pos)
@@ -505,10 +505,10 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
             if (string.IsNullOrEmpty(str))
                 return 0;
 
-            var sttrs = str.Split('|');
+            var parts = str.Split('|');
             // The field is an integer count of hundredths. For example, "1|2550" with pos 1 gives
             // 25.50.
-            return sttrs.Length != 2 ? 0 : ((decimal)System.Convert.ToInt32(sttrs[pos].Trim()) / 100);
+            return parts.Length != 2 ? 0 : ((decimal)System.Convert.ToInt32(parts[pos].Trim()) / 100);
         }
 
         public static string GetTryToSendOkp(this SyveTia protocol, string message, string address, int port)
@@ -535,9 +535,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОКП !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
@@ -569,9 +567,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОИСМ !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
@@ -607,9 +603,7 @@ namespace Brarovo.Front.Api.BrariTec.SyveTia
 
                 protocol.Notify("Получен ответ от ОФД !");
 
-                var outputMessage = Hex2String(recvPack);
-
-                return outputMessage;
+                return Hex2String(recvPack);
             }
             catch (Exception ex)
             {
